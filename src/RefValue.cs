@@ -1,0 +1,15 @@
+public class RefValue<T>
+ where T : struct
+{
+	public T Object { get; set; }
+	
+	public RefValue(T obj)
+	{
+		Object = obj;
+	}
+	
+	public override string ToString()
+	{
+		return string.Format("[RefValue: Object={0}]", Object);
+	}
+}

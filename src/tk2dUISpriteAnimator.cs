@@ -1,0 +1,12 @@
+using UnityEngine;
+[AddComponentMenu("2D Toolkit/UI/Core/tk2dUISpriteAnimator")]
+public class tk2dUISpriteAnimator : tk2dSpriteAnimator
+{
+  /// <summary>
+  /// Advances by unscaled UI time, so animations keep running while timeScale is zero.
+  /// </summary>
+  public override void LateUpdate()
+  {
+    UpdateAnimation(tk2dUITime.deltaTime);
+  }
+}
