@@ -3,7 +3,6 @@ using Constants;
 using System.Collections.Generic;
 using ScottGarland;
 using DG.Tweening;
-using Utils;
 using CurrencyTypes = Constants.Gameplay.CurrencyTypes;
 using IngredientTypes = Constants.Gameplay.IngredientTypes;
 using IngredientGroups = Constants.Gameplay.IngredientGroups;

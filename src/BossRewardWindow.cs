@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using ScottGarland;
 using DG.Tweening;
-using Utils;
 using CurrencyTypes = Constants.Gameplay.CurrencyTypes;
 using UnlockableTypes = Constants.Gameplay.UnlockableTypes;
 

@@ -117,7 +117,7 @@ public static class CryptoHelper
 					using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
 					{
 						byte[] plainBytes = new byte[input.Length];
-						int decryptedCount = cryptoStream.Read(plainBytes, 0, plainBytes.Length);
+						int decryptedCount = cryptoStream.ReadAtLeast(plainBytes, plainBytes.Length, false);
 						memoryStream.Close();
 						cryptoStream.Close();
 						return Encoding.UTF8.GetString(plainBytes, 0, decryptedCount).TrimEnd("\0".ToCharArray());

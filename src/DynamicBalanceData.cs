@@ -3,7 +3,7 @@ using UnityEngine;
 using ScottGarland;
 using Boomlagoon.JSON;
 using System.Collections.Generic;
-using Constants.Gameplay;
+using static Constants.Gameplay;
 
 /// <summary>
 /// A store purchase entry. Price can be localized after creation, and subclasses derive their

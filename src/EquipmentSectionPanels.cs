@@ -1,5 +1,5 @@
 using DG.Tweening;
-using Constants.Gameplay;
+using static Constants.Gameplay;
 using ScottGarland;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using UnityEngine;
 using com.adjust.sdk;
 using DG.Tweening;
 using Facebook.Unity;
-using PathologicalGames;
 using ScottGarland;
 
 

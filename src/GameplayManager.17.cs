@@ -8,8 +8,6 @@ using ScottGarland;
 using DG.Tweening;
 using System.Security.Cryptography;
 using System.Text;
-using Assets.Scripts.Global.Managers;
-using Assets.Scripts.Global.PlayerPrefsAbstraction;
 using transform_ = UnityEngine.Transform;
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager

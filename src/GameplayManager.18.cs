@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
-using FullSerializer;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Com.MelviFen.DynamicBalance;
-using Com.MelviFen.Soundboy;
 using DG.Tweening;
 using ScottGarland;
 using UnityEngine;

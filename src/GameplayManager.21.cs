@@ -5,7 +5,6 @@ using DG.Tweening;
 using ScottGarland;
 using UnityEngine;
 using Constants;
-using LevelGeneration;
 using com.adjust.sdk;
 
 //main gameplay MonoBehaviour

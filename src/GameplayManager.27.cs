@@ -7,11 +7,8 @@ using static Constants.Gameplay;
 using static Constants.Common;
 using DG.Tweening;
 using System;
-using Prime31.Analytics;
-using FacebookGame;
 using System.Linq;
 #if PURCHASE_APPODEAL_STATS
-using Prime31.Purchasing;
 #endif
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using DG.DeAudio;
 using DG.Tweening;
 using Facebook.Unity;
 using ScottGarland;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager {

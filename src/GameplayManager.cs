@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Facebook.Unity;
 using ScottGarland;
 using DG.Tweening;
-using Utils;
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Invert.Common;
 using LeanplumSDK;
 using UnityEngine;
 

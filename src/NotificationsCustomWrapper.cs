@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Invert.Common;
 using ScottGarland;
 using UnityEngine;
 using VoxelBusters.NativePlugins;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
-using Constants.Gameplay;
+using static Constants.Gameplay;
 
 public class PowerupManager
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Constants;
-using TellebexFramework.Localization;
 using UnityEngine;
 
 public class UIAchievementsSection : MonoBehaviour

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Constants;
-using Constants.Gameplay;
-using Constants.UI;
+using static Constants.Gameplay;
+using static Constants.UI;
 using DG.Tweening;
 using ScottGarland;
 using UnityEngine;

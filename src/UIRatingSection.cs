@@ -5,7 +5,7 @@ using ScottGarland;
 using DG.Tweening;
 
 using Constants;
-using Constants.Gameplay;
+using static Constants.Gameplay;
 
 public class UIRatingSection : MonoBehaviour {
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Constants.Gameplay;
+using static Constants.Gameplay;
 using ScottGarland;
 
 public class UpgradePredictor : IUpgradePredictor
