@@ -133,7 +133,7 @@ public class BillingCustomWrapper : MonoBehaviour, IBillingWrapper
 		}
 
 		bool wasManual = _restorePurchasesCalledManually;
-		wasManual = false;
+		_restorePurchasesCalledManually = false;
 
 		OnProductsRestoreCompleted(list, error, wasManual);
 	}

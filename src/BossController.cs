@@ -198,7 +198,7 @@ public class BossController : MonoBehaviour,IHittable,IGameEntity
 	}
 	public string EnemyTag { get; private set; }
 	
-	public void InitBoss(int bossType, BigInteger newInitialHealth, bool alreadyRushedAtLeastOnce, BigInteger newHealth=null)
+	public void InitBoss(int bossType, BigInteger newInitialHealth, bool alreadyRushedAtLeastOnce=false, BigInteger newHealth=null)
 	{
 		if(this.raycaster == null)
 		{
@@ -286,7 +286,7 @@ public class BossController : MonoBehaviour,IHittable,IGameEntity
 			this.enemyHitAnimationID = GetHashCode() + "enemyhit";
 		}
 	}
-	public void InitMegaBoss(int megaBossLevel, int newLives, BigInteger newInitialHealth, bool alreadyRushedAtLeastOnce, BigInteger newHealth=null)
+	public void InitMegaBoss(int megaBossLevel, int newLives, BigInteger newInitialHealth, bool alreadyRushedAtLeastOnce=false, BigInteger newHealth=null)
 	{
 		if(this.raycaster == null)
 		{

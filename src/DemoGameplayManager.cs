@@ -1612,7 +1612,7 @@ public class DemoGameplayManager : MonoBehaviour, IGameplayManager
 						int nextPowerupBossesDefeated = 0;
 						if (actualMegabossLevel > 1 || bossLevel > 1 || !boss.IsStillAlive)
 						{
-							MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss, powerupManager.GetIfPowerupIsUnlocked, out nextPowerupType, out nextPowerupBossesDefeated);
+							MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss, powerupManager.GetIfPowerupIsUnlocked, ref nextPowerupType, ref nextPowerupBossesDefeated);
 						}
 						gui.GameplayBar.SetNextPowerupData(nextPowerupType, nextPowerupBossesDefeated, false);
 					}
@@ -2262,7 +2262,7 @@ public class DemoGameplayManager : MonoBehaviour, IGameplayManager
 		int newPossibleBossesDefeated = 0;
 		if (actualMegabossLevel > 1 || bossLevel > 1 || !boss.IsStillAlive)
 		{
-			MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss, powerupManager.GetIfPowerupIsUnlocked, out newPossiblePowerupType, out newPossibleBossesDefeated);
+			MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss, powerupManager.GetIfPowerupIsUnlocked, ref newPossiblePowerupType, ref newPossibleBossesDefeated);
 		}
 		if (newPossibleBossesDefeated > 0)
 		{

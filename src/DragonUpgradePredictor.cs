@@ -94,7 +94,7 @@ public class DragonUpgradePredictor : IUpgradePredictor
 	public UpgradeTypes Type { get; private set; }
 	public DragonHelperTypes HelperType { get; private set; }
 
-	public void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState)
+	public void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState = true)
 	{
 		if (_currentLevel != currentLevel || _levelOffset != levelOffset)
 		{
@@ -121,7 +121,7 @@ public class DragonUpgradePredictor : IUpgradePredictor
 		}
 	}
 
-	public void SetMonstersLeftToUnlock(BigInteger monstersLeftToUnlock, bool updateState)
+	public void SetMonstersLeftToUnlock(BigInteger monstersLeftToUnlock, bool updateState = true)
 	{
 		if (_monstersLeftToUnlock != monstersLeftToUnlock)
 		{
@@ -132,7 +132,7 @@ public class DragonUpgradePredictor : IUpgradePredictor
 		}
 	}
 
-	public void SetMana(int mana, bool updateState)
+	public void SetMana(int mana, bool updateState = true)
 	{
 		if (_mana != mana)
 		{
@@ -154,7 +154,7 @@ public class DragonUpgradePredictor : IUpgradePredictor
 		}
 	}
 
-	public void SetSummons(int summons, bool updateState)
+	public void SetSummons(int summons, bool updateState = true)
 	{
 		if (_summons != summons)
 		{

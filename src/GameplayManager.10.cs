@@ -20,7 +20,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 			case OtherObjects.ProjectileTypes.Snowball:
 				projectileDamage = GetActualPlayerDamage (EquipmentAffectedPropertyTypes.SnowDamage);
 
-				StartCoroutine (CreateSnowballExplosionCoroutine (target.transform.position));
+				StartCoroutine (CreateSnowballExplosionCoroutine (target.transform.position, false));
 
 				MainManager.Instance.GlobalSound.PlaySound (SoundManager.Sounds.SnowHit, 1f);
 
@@ -337,7 +337,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 				projectileDamage = dragonUpgradePredictorsDictionary [Constants.Gameplay.UpgradeTypes.Dragon19].GetDamageForCurrentLevel ();
 				projectileDamage = player.MultiplyDamageByAllDamageMultipliers (projectileDamage);
 
-				HitEnemy (contactingEnemyGameObject, projectileDamage, DamageTypes.OtherDamage, false, 1f, true, false, Constants.Gameplay.StunTypes.Normal, 3);
+				HitEnemy (contactingEnemyGameObject, projectileDamage, DamageTypes.OtherDamage, false, 1f, true, false, 0, 3);
 
 				break;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using Boomlagoon.JSON;
 using DG.Tweening;
 using ScottGarland;
+using Object = System.Object;
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 	private void HandleGUIDragonsBarOnBuyButtonClicked(Constants.Gameplay.UpgradeTypes upgradeType, Constants.Gameplay.DragonHelperTypes helperType) {
@@ -74,7 +75,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 
 			// This is counted on every press that reaches the summon path, including when the mana
 			// check fails or the not-enough popup is shown.
-			IncrementAchievement(Constants.Gameplay.AchievementTypes.TapXTimes);
+			IncrementAchievement(Constants.Gameplay.AchievementTypes.TapXTimes, 1);
 		}
 	}
 
@@ -101,7 +102,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 		switch (upgradeType) {
 			case Constants.Gameplay.UpgradeTypes.Hero:
 				this.player.SyncLevel(this.upgradeLevelsDictionary[upgradeType]);
-				IncrementAchievement(Constants.Gameplay.AchievementTypes.UpgradePlayerLevelXTimes);
+				IncrementAchievement(Constants.Gameplay.AchievementTypes.UpgradePlayerLevelXTimes, 1);
 
 				this.miniPool.CreatePlayerUpgradeLevelEffect(new Vector3(this.player.GetCollisionBounds().center.x, this.player.GetCollisionBounds().center.y, -7f));
 
@@ -224,7 +225,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 		}
 
 		MainManager.Instance.GlobalSound.PlaySound(SoundManager.Sounds.UpgradeBuy1);
-		IncrementAchievement(Constants.Gameplay.AchievementTypes.TapXTimes);
+		IncrementAchievement(Constants.Gameplay.AchievementTypes.TapXTimes, 1);
 	}
 
 	private void UpgradeRouletteButtonInUpgradesAndDragons() {
@@ -470,7 +471,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 		}
 	}
 
-	private void UpdateGUIEquipmentBarCurrentSection(Boolean preActivateCall, Boolean forceSetEquipment, Boolean newPurchase) {
+	private void UpdateGUIEquipmentBarCurrentSection(Boolean preActivateCall = false, Boolean forceSetEquipment = false, Boolean newPurchase = false) {
 		this.gui.EquipmentSection.SetShopUpdateTimerText(EquipmentGenerationTimeLeft);
 		this.gui.EquipmentSection.SetCriticalDamageText(this.player.GetCriticalHitMultiplier(), this.player.GetCriticalHitChance());
 		this.gui.EquipmentSection.InfoPanels.SetCoinsDiamondsSkulls(MainManager.Instance.WrapBigInteger(this.coins), MainManager.Instance.WrapBigInteger(this.diamonds), MainManager.Instance.WrapBigInteger(this.skulls));

@@ -173,6 +173,14 @@ public partial class GameplayManager
     }
     private void HandleGUIPotionSectionInAppsButtonOnClick()
     {
+        // While the roulette tutorial points at this button, it opens the ingredient roulette: the
+        // tutorial pays exactly one spin, and in tutorial mode the window has no close button.
+        if (activeTutorial != null && activeTutorial.ObjectA == Constants.Gameplay.TutorialGroups.PotionsRoulette)
+        {
+            HideTutorial(Constants.Gameplay.TutorialGroups.PotionsRoulette, Constants.Gameplay.TutorialTypes.PotionRouletteButton);
+            gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(gui.TopGUIOverlay.RouletteSpinWindow, () => gui.TopGUIOverlay.RouletteSpinWindow.Prepare(true)));
+            return;
+        }
         gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(gui.TopGUIOverlay.MessageWindow, delegate ()
         {
             gui.TopGUIOverlay.MessageWindow.SetData(UIMessageWindow.Types.IngredientsWatchVideo, MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.GetIngredientsVideoConfirm), MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.GetIngredients), new List<Container2<tk2dSpriteCollectionData, string>>() { new Container2<tk2dSpriteCollectionData, string>(MainManager.Instance.UIAtlas4, "getIngredientsIcon") }, MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.YesSure), MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.NoThanks));

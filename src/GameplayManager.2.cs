@@ -222,7 +222,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
 		horseUnlocked = MainManager.Instance.SaveFile.horseUnlocked;
 
-		currentChapterName = MainManager.Instance.SaveFile.currentChapterName.Copy();
+		currentChapterName = (ChapterComplexNameData)MainManager.Instance.SaveFile.currentChapterName.Copy();
 
 		lastArmorBoughtDate = MainManager.Instance.SaveFile.lastArmorBoughtDate;
 

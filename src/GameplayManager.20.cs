@@ -360,7 +360,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 		// IDs are collected first, because removing from a Dictionary while enumerating it throws.
 		foreach (KeyValuePair<string, OwnedEquipmentData> entry in ownedEquipmentDictionary)
 		{
-			if (entry.Value.Data.Type == Constants.Gameplay.EquipmentTypes.I1)
+			if (entry.Value.Data.Type == Constants.Gameplay.EquipmentTypes.Swords)
 			{
 				ownI1EquipmentIDsList.Add(entry.Key);
 			}
@@ -475,7 +475,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 		boss.InitBoss(GetBossTypeByLevel(bossLevel), maxHP, false);
 		// The index is clamped to the last entry, so any number of kills since rebirth beyond the
 		// list reuses its final value.
-		activeObjective = new ObjectiveData(ObjectiveData.Types.KillMonstersToMakeBossAppear, 0, MainManager.Instance.DynamicBalanceData.MonstersToKillToMakeBossAppearList[Mathf.Clamp(bossesKilledSinceLastReborn, 0, MainManager.Instance.DynamicBalanceData.MonstersToKillToMakeBossAppearList.Count - 1)]);
+		activeObjective = new ObjectiveData(ObjectiveData.Types.KillMonstersToMakeBossAppear, 0, MainManager.Instance.DynamicBalanceData.MonstersToKillToMakeBossAppearList[Mathf.Clamp(bossesKilledSinceLastReborn, 0, MainManager.Instance.DynamicBalanceData.MonstersToKillToMakeBossAppearList.Count - 1)], 0);
 		IncrementAchievement(Constants.Gameplay.AchievementTypes.CompleteXKingdoms, 1);
 		// Progress is saved before the game resets, so the reset starts from the new kingdom's
 		// state.

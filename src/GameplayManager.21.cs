@@ -307,7 +307,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 			// the screen is blocked for the whole purchase.
 			TopGuiOverlayQueueParamsWindow newBuyInAppWindowSwitch = new TopGuiOverlayQueueParamsWindow(gui.TopGUIOverlay.WaitWindow, () =>
 			{
-				StartCoroutine(BuyInAppCoroutine("com.examplestudio.tapknight.starterpack"));
+				StartCoroutine(BuyInAppCoroutine("com.branelio.tapknight.starterpack"));
 			}, null, true);
 			gui.TopGUIOverlay.EnqueueParamsCritical(newBuyInAppWindowSwitch);
 		}

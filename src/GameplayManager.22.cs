@@ -431,7 +431,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
     /// </summary>
     private void HandleMainManagerOnMinuteTick()
     {
-        if(!MainManager.Instance.Leanplum.MonetizationData.Meltaza)
+        if(!MainManager.Instance.Leanplum.MonetizationData.Grisha)
         {
             if(MainManager.Instance.TotalPlayTime >= 600)
             {

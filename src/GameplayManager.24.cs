@@ -439,8 +439,29 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 	#endregion
 	
 	#region OFFERS
+	// The starter-pack banner, once unlocked (boss StarterPackAdUnlockedOnBoss of mega boss
+	// StarterPackAdUnlockedOnMegaBoss) and not bought: at start and after a long suspension every
+	// time, after a boss kill (inGame) once per save.
 	private void TryToShowStarterPackAd(bool inGame)
-	{}
+	{
+		if (MainManager.Instance.StarterInAppPurchased || (inGame && starterPackAdShownInGame))
+		{
+			return;
+		}
+		int unlockMegaBoss = MainManager.Instance.DynamicBalanceData.StarterPackAdUnlockedOnMegaBoss;
+		if (actualMegabossLevel < unlockMegaBoss || (actualMegabossLevel == unlockMegaBoss && bossLevel < MainManager.Instance.DynamicBalanceData.StarterPackAdUnlockedOnBoss))
+		{
+			return;
+		}
+		if (inGame)
+		{
+			starterPackAdShownInGame = true;
+		}
+		gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(gui.TopGUIOverlay.BannerWindow, () =>
+		{
+			gui.TopGUIOverlay.BannerWindow.SetData();
+		}));
+	}
 	#endregion
 
 	#region GET INGREDIENTS CHEST

@@ -186,7 +186,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             RouletteRewardMultiplierData rouletteMultiplierReward = GetActiveRouletteMultiplierReward();
             if (rouletteMultiplierReward != null && System.DateTime.UtcNow > timeRouletteEnemyRewardMultiplierExpireDate)
             {
-                timeRouletteRewardType = RouletteRewardTypes.None;
+                timeRouletteRewardType = 0;
                 UpdateTotalRewardMultiplier(true);
             }
         }
@@ -299,7 +299,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
         TryToShowAnyTutorial();
 
-        TryToShowStarterPackAd();
+        TryToShowStarterPackAd(false);
 
         #endregion
 
@@ -366,7 +366,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             else
             {
                 player.LerpLocalPositionTo(playerDefaultX, playerDefaultX,
-                    MainManager.Instance.GlobalCameraRect.xMax - player.GetVisualBounds().extents.x);
+                    MainManager.Instance.GlobalCameraRect.xMax - player.GetVisualBounds().extents.x, false, playerDefaultX);
             }
 
             if (rageModeIsActive)
@@ -617,7 +617,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                     endlessAttackFromPotionIsActive || (rageModeIsActive && artefactLevelsDictionary[
                         Constants.Gameplay.ArtefactTypes.RageModeAdrenaline] > 0))
                 {
-                    PlayerAttack(true);
+                    PlayerAttack(true, false);
                 }
 
                 if (powerupManager.GetIfPowerupIsInUse(Constants.Gameplay.PowerupTypes.Fire) || firePotionIsActive)

@@ -27,7 +27,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 			// Battle effects advance only while the GUI is not locking gameplay.
 			if (!gui.GUILocksGameplay)
 			{
-				if (player.State == Constants.Gameplay.PlayerStates.Walk)
+				if (player.State == PlayerController.States.Run)
 				{
 					// This countdown only advances while the player walks.
 					heroAutoAttackInterval--;
@@ -244,7 +244,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 					}
 					if (visibleMonsters.Count > 0)
 					{
-						visibleMonsters[UnityEngine.Random.Range(0, visibleMonsters.Count)].Speak(MainManager.Instance.GlobalLocalization.GetMonsterSpeechComplexEntry(actualMegabossLevel, monsterSpeakLastSpeechIndex, ref monsterSpeakLastSpeechIndex));
+						visibleMonsters[UnityEngine.Random.Range(0, visibleMonsters.Count)].Speak(MainManager.Instance.GlobalLocalization.GetMonsterSpeechComplexEntry(actualMegabossLevel, monsterSpeakLastSpeechIndex, out monsterSpeakLastSpeechIndex));
 					}
 
 				}
@@ -274,11 +274,11 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						{
 							//open short mega boosting if not bought
 							shortMegaRewardBoostState = 1;
-							gui.TopBar.SetShortMegaRewardBoostMode(shortMegaRewardBoostState == 2, videoAdsAvailable, shortMegaRewardBoostEnemyRewardMultiplier, shortMegaRewardBoostExpireDate, null);
+							gui.TopBar.SetShortMegaRewardBoostMode(shortMegaRewardBoostState == 2, videoAdsAvailable, shortMegaRewardBoostEnemyRewardMultiplier, shortMegaRewardBoostExpireDate);
 						}
 					}
 
-					gui.TopBar.SetRageMode(rageModeTreasuresAlreadyExchanged, videoAdsAvailable, rageModeIsActive, rageModeTimeLeft, null);
+					gui.TopBar.SetRageMode(rageModeTreasuresAlreadyExchanged, videoAdsAvailable, rageModeIsActive, rageModeTimeLeft);
 				}
 			}
 			
@@ -303,7 +303,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 							// equipment tutorial is running.
 							if (activeTutorial == null || (activeTutorial.ObjectA != Constants.Gameplay.TutorialGroups.EquipmentSwords && activeTutorial.ObjectA != Constants.Gameplay.TutorialGroups.EquipmentRings))
 							{
-								ChangeGUISection();
+								ChangeGUISection(null, false, null);
 							}
 						}
 						
@@ -365,7 +365,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                             if (Constants.Gameplay.GetGroupForIngredient(ingredient) == Constants.Gameplay.IngredientGroups.Black)
                             {
                                 enablePotionsRoulette = true;
-                                ShowTutorialGroup(Constants.Gameplay.TutorialGroups.PotionsRoulette, null);
+                                ShowTutorialGroup(Constants.Gameplay.TutorialGroups.PotionsRoulette);
                                 break;
                             }
                         }
@@ -427,7 +427,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
 			if (player.AutoAttackHelper.IsActive)
 			{
-				gui.GameplayBar.SetAutoTapButtonData(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.AutoAttackHelperMultiplier], autoTapHelperExpireDate, videoAdsAvailable, null);
+				gui.GameplayBar.SetAutoTapButtonData(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.AutoAttackHelperMultiplier], autoTapHelperExpireDate, videoAdsAvailable);
 				if (DateTime.UtcNow >= autoTapHelperExpireDate)
 				{
 					// Past the expiry date this evaluates to false, so the helper turns off.
@@ -530,7 +530,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 		switch (type)
 		{
 			case Constants.UI.GameplayBarTypes.Dragons:
-				ShowTutorialGroup(Constants.Gameplay.TutorialGroups.DragonHelperBuy, null);
+				ShowTutorialGroup(Constants.Gameplay.TutorialGroups.DragonHelperBuy);
 				break;
 		}
 
@@ -589,7 +589,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 		}
 		if (causedByPlayer && randomPoisonDropsAfterTapsIsActive && UnityEngine.Random.value <= 0.05f)
 		{
-			DropPoison(false, null);
+			DropPoison(false);
 		}
 		if (causedByPlayer && artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.PoisonSupport] > 0)
 		{
@@ -597,7 +597,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 			if (poisonSupportTapCounter <= 0)
 			{
 				poisonSupportTapCounter = Constants.Gameplay.GetPoisonSupportTaps(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.PoisonSupport]);
-				DropPoison(false, null);
+				DropPoison(false);
 			}
 		}
 	}

@@ -152,7 +152,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
     /// the mega boss background. A null newObjective keeps the current objective and only refreshes
     /// the UI.
     /// </summary>
-    private void LaunchMonsters(ObjectiveData.Types? newObjective, int environmentChangeMode, bool spawnMonstersInstantly)
+    private void LaunchMonsters(ObjectiveData.Types? newObjective, int environmentChangeMode, bool spawnMonstersInstantly = true)
     {
         //If an objective is being set.
         if (newObjective.HasValue)

@@ -21,7 +21,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
     /// <param name="additionalCurrencyMultiplierIfInjured">If it's higher than 0, additional bonus currency when enemy is injured is collected.</param>
     /// <param name="additionalCurrencyMultiplierIfDead">If it's higher than 0, additional bonus currency when enemy is defeated is collected.</param>
     private void HitEnemy(GameObject enemyToHit, BigInteger damage,
-        Constants.Gameplay.DamageTypes damageType, bool critical, float damageCoefficient = 1.0f, bool showHitDamage = true, bool attackPerformedByKnight = false,
+        Constants.Gameplay.DamageTypes damageType, bool critical = false, float damageCoefficient = 1.0f, bool showHitDamage = true, bool attackPerformedByKnight = false,
         int additionalCurrencyMultiplierIfInjured = 0, int additionalCurrencyMultiplierIfDead = 0) {
         bool wasPoisoned = false;
         bool wasFrozen = false;
@@ -102,7 +102,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 
                     // Only kill objectives count monsters, and only until completed, so completion
                     // launches the boss or mega boss exactly once.
-                    if (activeObjective.Type == ObjectiveData.Types.KillMonsters
+                    if (activeObjective.Type == ObjectiveData.Types.KillMonstersToMakeBossAppear
                         || activeObjective.Type == ObjectiveData.Types.KillMonstersToMakeMegaBossAppear) {
                         // count objective
                         if (activeObjective.IsCompleted() == false) {
@@ -114,12 +114,12 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
                                 gui.TopBar.SetObjectiveString(MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.KillMonsters, new[] { activeObjective.CurrentValue.ToString(), activeObjective.TargetValue.ToString() }));
                             }
 
-                            if (activeObjective.Type == ObjectiveData.Types.KillMonsters
+                            if (activeObjective.Type == ObjectiveData.Types.KillMonstersToMakeBossAppear
                                 && activeObjective.IsCompleted()) {
-                                LaunchBoss(false);
+                                LaunchBoss(false, false);
                             } else if (activeObjective.Type == ObjectiveData.Types.KillMonstersToMakeMegaBossAppear
                                 && activeObjective.IsCompleted()) {
-                                LaunchMegaBoss(false);
+                                LaunchMegaBoss(false, false);
                             }
                         }
                     }
@@ -367,7 +367,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
                             // once the regular boss is no longer alive; otherwise the next powerup
                             // stays null with unlock level 0.
                             if (actualMegabossLevel > 1 || bossLevel > 1 || boss.IsStillAlive == false) {
-                                MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, (boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss), powerupManager.GetIfPowerupIsUnlocked, out powerupType, out powerupUnlockBossLevel);
+                                MainManager.Instance.DynamicBalanceData.GetNextPowerupData(actualMegabossLevel, megaBossLevel, bossLevel, (boss.IsStillAlive || activeObjective.Type == ObjectiveData.Types.KillBoss), powerupManager.GetIfPowerupIsUnlocked, ref powerupType, ref powerupUnlockBossLevel);
                             }
 
                             gui.GameplayBar.SetNextPowerupData(powerupType, powerupUnlockBossLevel, false);

@@ -47,13 +47,13 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 						gui.GameplayBar.SetNextPowerupDataAfterBossKilled(forceCompleteAnimations);
 						gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsBlockScreen(0.05f, null,
 							() => {
-								ChangeGUISection(null, true, gameplayBarTypeToShow : Constants.UI.GameplayBarTypes.Gameplay);
+								ChangeGUISection(null, true, gameplayBarType : Constants.UI.GameplayBarTypes.Gameplay);
 								gui.TopGUIOverlay.BossRewardGetWindow.SetData(unlockable);
 							}));
 						gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(gui.TopGUIOverlay.BossRewardGetWindow));
 					}
 					else {
-						gui.GameplayBar.SetNextPowerupDataAfterBossKilled(forceCompleteAnimations, ()=> StartCoroutine(AfterBossCoroutine()));
+						gui.GameplayBar.SetNextPowerupDataAfterBossKilled(forceCompleteAnimations, ()=> StartCoroutine(AfterBossCoroutine(null)));
 					}
 				}
 				else {
@@ -62,7 +62,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 					newMegaBossOrGhostBeaten = megaBoss.Lives;
 					gui.TopGUIOverlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsBlockScreen(forceCompleteAnimations ? 0.05f : 0.8f, null,
 						() => {
-							ChangeGUISection(null, true, gameplayBarTypeToShow : Constants.UI.GameplayBarTypes.Gameplay);
+							ChangeGUISection(null, true, gameplayBarType : Constants.UI.GameplayBarTypes.Gameplay);
 							// Lives of 1 or less means the real megaboss, not a ghost, was beaten,
 							// so the map opens for the freed-land sequence.
 							if (megaBoss.Lives <= 1) {
@@ -348,7 +348,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 			StartCoroutine(CollectCurrencyByParts(coinsPosition, true,
 				() => {
 					operationsLeft--;
-				}, Constants.Gameplay.CurrencyTypes.Coins, miniCoinsReward * MainManager.Instance.DynamicBalanceData.NextKingdomRewardCoinsMultiplier, "KingdomComplete", null, null, 10, 0.05f, canBoost : true));
+				}, Constants.Gameplay.CurrencyTypes.Coins, miniCoinsReward * MainManager.Instance.DynamicBalanceData.NextKingdomRewardCoinsMultiplier, "KingdomComplete", null, null, 10, 0.05f));
 			// Diamonds scale with the skulls reward, for example 20 skulls with a multiplier of 3
 			// give 60 diamonds; on the first kingdom diamonds simply equal the skulls reward.
 			diamondsCopy = newKingdomSkullsRewardCopy * MainManager.Instance.DynamicBalanceData.NextKingdomRewardDiamondsMultiplier;
@@ -359,11 +359,11 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 		StartCoroutine(CollectCurrencyByParts(diamondsPosition, true,
 			() => {
 				operationsLeft--;
-			}, Constants.Gameplay.CurrencyTypes.Diamonds, diamondsCopy, "KingdomComplete", null, null, 10, 0.05f, canBoost : true));
+			}, Constants.Gameplay.CurrencyTypes.Diamonds, diamondsCopy, "KingdomComplete", null, null, 10, 0.05f));
 		StartCoroutine(CollectCurrencyByParts(skullsPosition, true,
 			() => {
 				operationsLeft--;
-			}, Constants.Gameplay.CurrencyTypes.Skulls, newKingdomSkullsRewardCopy, "KingdomComplete", null, null, 10, 0.05f, canBoost : true));
+			}, Constants.Gameplay.CurrencyTypes.Skulls, newKingdomSkullsRewardCopy, "KingdomComplete", null, null, 10, 0.05f));
 		CollectIngredientWithDynamicUI(ingredientPosition, true,
 			() => {
 				operationsLeft--;

@@ -27,10 +27,10 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						currencyType,
 						currencyAmount,
 						"FreeInApp",
-						delayBetweenParts: 0.05f,
-						overrideDestinationPosition: gui.InAppPurchasesSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
-						destinationSection: gui.InAppPurchasesSection,
-						instantlyIncreaseOpenedSections: true
+						waitBetweenStepsInterval: 0.05f,
+						targetOverridePosition: gui.InAppPurchasesSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
+						targetParent: gui.InAppPurchasesSection,
+						incrementActualCurrency: true
 					)
 				);
 				MainManager.Instance.Leanplum.Track("purchaseFreeCurrency", new Dictionary<string, object>()
@@ -58,11 +58,11 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						currencyType,
 						currencyAmount,
 						"InAppPurchase",
-						delayBetweenParts: 0.05f,
-						overrideDestinationPosition: gui.InAppPurchasesSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
-						destinationSection: gui.InAppPurchasesSection,
-						instantlyIncreaseOpenedSections: false,
-						lastCurrencyAmount: diamonds - currencyAmount
+						waitBetweenStepsInterval: 0.05f,
+						targetOverridePosition: gui.InAppPurchasesSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
+						targetParent: gui.InAppPurchasesSection,
+						incrementActualCurrency: false,
+						startCurrencyAmount: diamonds - currencyAmount
 					)
 				);
 				break;
@@ -94,10 +94,10 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 								data.CurrencyType,
 								miniCoinsReward * data.CurrencyAmount,
 								"MultiplierWheel",
-								delayBetweenParts: 0.05f,
-								overrideDestinationPosition: gui.RouletteSection.CoinsPad.GetSpritePosition() - Vector3.forward * 5f,
-								destinationSection: gui.RouletteSection,
-								instantlyIncreaseOpenedSections: true
+								waitBetweenStepsInterval: 0.05f,
+								targetOverridePosition: gui.RouletteSection.CoinsPad.GetSpritePosition() - Vector3.forward * 5f,
+								targetParent: gui.RouletteSection,
+								incrementActualCurrency: true
 							)
 						);
 						break;
@@ -120,10 +120,10 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 								data.CurrencyType,
 								data.CurrencyAmount,
 								"MultiplierWheel",
-								delayBetweenParts: 0.05f,
-								overrideDestinationPosition: gui.RouletteSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
-								destinationSection: gui.RouletteSection,
-								instantlyIncreaseOpenedSections: true
+								waitBetweenStepsInterval: 0.05f,
+								targetOverridePosition: gui.RouletteSection.DiamondsPad.GetSpritePosition() - Vector3.forward * 5f,
+								targetParent: gui.RouletteSection,
+								incrementActualCurrency: true
 							)
 						);
 						break;
@@ -140,7 +140,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 				var dataCurrency = (CoinGhostRewardCurrency)coinGhost.Reward;
 				// This reward skips the flight animation helpers and takes its start position from
 				// the coin ghost reward itself.
-				StartCoroutine(CollectCurrencyByParts(dataCurrency.SourcePosition, false, currencyType: dataCurrency.CurrencyType, currencyAmount: dataCurrency.CurrencyAmount, fromWhereString: "GoldenDragon"));
+				StartCoroutine(CollectCurrencyByParts(dataCurrency.SourcePosition, false, null, dataCurrency.CurrencyType, dataCurrency.CurrencyAmount, "GoldenDragon"));
 				gui.TopGUIOverlay.RemoveActiveParams();
 				break;
 
@@ -216,9 +216,9 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						Constants.Gameplay.CurrencyTypes.Coins,
 						coinsAmount,
 						"MegaBoss",
-						instantlyIncreaseOpenedSections: false,
-						lastCurrencyAmount: coins,
-						isPartOfRewardSet: false
+						incrementActualCurrency: false,
+						startCurrencyAmount: coins,
+						updateUIOnComplete: true
 					)
 				);
 
@@ -231,9 +231,9 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						Constants.Gameplay.CurrencyTypes.Skulls,
 						skullsAmount,
 						"MegaBoss",
-						instantlyIncreaseOpenedSections: false,
-						lastCurrencyAmount: skulls,
-						isPartOfRewardSet: false
+						incrementActualCurrency: false,
+						startCurrencyAmount: skulls,
+						updateUIOnComplete: true
 					)
 				);
 			}

@@ -12,5 +12,5 @@ public interface IUpgradePredictor
   /// <summary>
   /// updateState controls whether state is refreshed along with the level and offset.
   /// </summary>
-  void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState);
+  void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState = true);
 }

@@ -1437,7 +1437,7 @@ public class MainManager : MonoBehaviour
     /// serialising. Cloud writes are skipped until cloud init succeeded, and also while autosave is
     /// off or a conflict is being resolved.
     /// </summary>
-    public void Save(bool critical)
+    public void Save(bool critical = false)
     {
         SaveFile.appVersion = Application.version;
         SaveFile.playerID = PlayerID;
@@ -1494,7 +1494,7 @@ public class MainManager : MonoBehaviour
     /// Clearing initCompleted stops the timers and pause handling during the reload. The callback
     /// runs before the loader restarts, so it can swap or delete the saves the loader will read.
     /// </summary>
-    public void ResetGame(bool playNextMainTheme, bool changeLanguage, Action specialCallback)
+    public void ResetGame(bool playNextMainTheme, bool changeLanguage = false, Action specialCallback = null)
     {
         initCompleted = false;
 

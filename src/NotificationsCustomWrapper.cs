@@ -140,7 +140,7 @@ public class NotificationsCustomWrapper : INotificationsWrapper
 
         // wheel multiplier
 
-        if (saveFile.timeRouletteUnlocked && saveFile.timeRouletteRewardType > 0 && MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[saveFile.timeRouletteRewardType - 1].Type == Constants.Gameplay.ReturnRouletteRewardTypeEnum.emResourceMultiplierTime)
+        if (saveFile.timeRouletteUnlocked && saveFile.timeRouletteRewardType > 0 && MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[saveFile.timeRouletteRewardType - 1].Type == Constants.Gameplay.RouletteRewardTypes.Multiplier)
         {
             localNots.Add(new Container2<String, DateTime>(MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.MultiplierIsOverLocalNotification), saveFile.timeRouletteEnemyRewardMultiplierExpireDate.ToLocalTime()));
         }
@@ -183,7 +183,7 @@ public class NotificationsCustomWrapper : INotificationsWrapper
 
         // walkie mission expiration date
 
-        if (saveFile.activeMissionTargetType != Constants.Gameplay.TutorialMissionCheckingActionEnum.None)
+        if (saveFile.activeMissionTargetType != MissionData.TargetTypes.NoType)
         {
             DateTime nextMissionTime = saveFile.lastMissionAssignDate.Add(TimeSpan.FromDays(2)).ToLocalTime();
             // Compared with the start of today rather than now, so a time earlier today still gets

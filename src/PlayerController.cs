@@ -544,7 +544,7 @@ public class PlayerController : MonoBehaviour
     }
 
     //Vanilla Damage function. Simple stuff
-    public BigInteger GetActualDamage(int mode, bool includingEquipment = true)
+    public BigInteger GetActualDamage(int mode = 0, bool includingEquipment = true)
     {
         BigInteger damage = 0;
 
@@ -641,7 +641,7 @@ public class PlayerController : MonoBehaviour
         return Constants.Gameplay.XBorderFar;
     }
 
-    public Vector3 GetFirstCollidingPoint(bool useLocalCoords)
+    public Vector3 GetFirstCollidingPoint(bool useLocalCoords = false)
     {
         // Returns the right edge of the hero's collider, taking only its width into account.
         return (useLocalCoords ? playerTransform.localPosition : playerTransform.position) + (Vector3.right * boxCollider.size.x * 0.5f);

@@ -379,7 +379,7 @@ public class PowerupManager
 
 	#endregion
 
-	public void UnlockPowerup(PowerupTypes type, bool blocked)
+	public void UnlockPowerup(PowerupTypes type, bool blocked = false)
 	{
 		if (!_dataDictionary[type].Unlocked)
 		{

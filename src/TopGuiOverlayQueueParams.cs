@@ -49,7 +49,7 @@ public sealed class TopGuiOverlayQueueParamsBlockScreen : TopGuiOverlayQueuePara
     /// Duplicate transforms in the list make Dictionary.Add throw. A null list means nothing is
     /// lifted.
     /// </summary>
-    public TopGuiOverlayQueueParamsBlockScreen(float blockScreenDelay, List<Transform> availableTransforms, Action onActivateCallback, Action onDeactivateCallback, string tag = null) : base(Types.BlockScreen, tag, onActivateCallback, false)
+    public TopGuiOverlayQueueParamsBlockScreen(float blockScreenDelay, List<Transform> availableTransforms, Action onActivateCallback, Action onDeactivateCallback = null, string tag = null) : base(Types.BlockScreen, tag, onActivateCallback, false)
     {
         BlockScreenDelay = blockScreenDelay;
 
@@ -133,7 +133,7 @@ public sealed class TopGuiOverlayQueueParamsTutorial : TopGuiOverlayQueueParamsB
 
 public sealed class TopGuiOverlayQueueParamsWindow : TopGuiOverlayQueueParamsBase
 {
-    public TopGuiOverlayQueueParamsWindow(UIWindowBase window, Action onActivateCallback, string tag = null, bool usefadeAndStopTime = true) : base(Types.Window, tag, onActivateCallback, usefadeAndStopTime)
+    public TopGuiOverlayQueueParamsWindow(UIWindowBase window, Action onActivateCallback = null, string tag = null, bool usefadeAndStopTime = true) : base(Types.Window, tag, onActivateCallback, usefadeAndStopTime)
     {
         Window = window;
     }

@@ -385,7 +385,7 @@ public class UIArmorSection : MonoBehaviour {
 		else armorDataToShow = _armorList[index];
 
 		// Throws if the set has no AllDamage entry.
-		int attackValue = armorDataToShow.AffectedPropertiesDictionary[Constants.Gameplay.EquipmentAffectedPropertyTypes.AllDamage];
+		var attackValue = armorDataToShow.AffectedPropertiesDictionary[Constants.Gameplay.EquipmentAffectedPropertyTypes.AllDamage];
 
 		_propertiesScrolls[0].SetText(MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.ArmorDescAllDmgBon, new String[]{ attackValue.ToString() }));
 		_propertiesScrolls[1].SetText(MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.ArmorDescGoldMul, new String[]{ armorDataToShow.RewardMultiplier.ToString() }));

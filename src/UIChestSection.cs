@@ -364,7 +364,7 @@ public class UIChestSection : MonoBehaviour
 			dynamicText.TextMeshComponent.text = MainManager.Instance.WrapBigInteger(coinsToAdd);
 
 			var sequence = MainManager.Instance.Pool.GetArcSequence(dynamicParticles,
-			                                                        to);
+			                                                        to, false);
 			// This id is what OnDisable completes, so the pool release and dispatch below must
 			// stay inside OnComplete.
 			sequence.SetId("chestCoinsCollect");

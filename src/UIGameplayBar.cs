@@ -469,7 +469,7 @@ public class UIGameplayBar : MonoBehaviour
         }
     }
 
-    public void SetNextPowerupDataAfterBossKilled(bool forceCompleteAnimations, Action onComplete)
+    public void SetNextPowerupDataAfterBossKilled(bool forceCompleteAnimations, Action onComplete = null)
     {
         if (this.nextPowerupDisplayed != null)
         {

@@ -214,7 +214,7 @@ public class UIGui : MonoBehaviour
     target.Release();
   }
 
-  public void ChangeGameplayBarType(GameplayBarTypes newBarType, bool instant)
+  public void ChangeGameplayBarType(GameplayBarTypes newBarType, bool instant = false)
   {
     var oldBarType = currentGameplayBarType;
     currentGameplayBarType = newBarType;

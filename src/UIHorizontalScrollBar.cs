@@ -70,7 +70,7 @@ public class UIHorizontalScrollBar : MonoBehaviour {
 		_elementsInterval = elementsInterval;
 	}
 
-	public void SetIndex(int index, bool immediate) {
+	public void SetIndex(int index, bool immediate = false) {
 		// With zero elements the clamp range is 0..-1 and the result is -1.
 		_currentIndex = Mathf.Clamp(index, 0, _totalElements - 1);
 		_startTouchIndex = _currentIndex;

@@ -256,7 +256,7 @@ public class UIUpgradesBar : MonoBehaviour
 		auraReadyParticles.emit = auraBar.CooldownValue >= 1.0f;
 	}
 
-	public void SetMultiplier(int newMultiplier, bool dispatchEvent)
+	public void SetMultiplier(int newMultiplier, bool dispatchEvent = true)
 	{
 		// Only the label changes here; listeners are told only when dispatchEvent is set, so
 		// callers can refresh the text without firing the event again.
@@ -283,7 +283,7 @@ public class UIUpgradesBar : MonoBehaviour
 			RouletteRewardMultiplierData activeRouletteRewardMultiplier = null;
 			// rewardType is 1-based and 0 or less means no reward; only a reward of Multiplier
 			// type shows the multiplier scroll and progress bar in place of the roulette sprite.
-			if (rewardType > 0 && MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[rewardType-1].Type == Constants.Roulette.RewardTypes.Multiplier)
+			if (rewardType > 0 && MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[rewardType-1].Type == Constants.Gameplay.RouletteRewardTypes.Multiplier)
 			{
 				activeRouletteRewardMultiplier = (RouletteRewardMultiplierData)MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[rewardType-1];
 			}

@@ -20,7 +20,7 @@ public abstract class UIWindowBase : MonoBehaviour
     /// <summary>
     /// Resets the window to hidden (scale 0) so the first ShowContainer call grows it from nothing.
     /// </summary>
-    public virtual void Init(float containerLocalPositionY)
+    public virtual void Init(float containerLocalPositionY = 0f)
     {
         transform.localPosition = new Vector3(0.0f, 0.0f, transform.localPosition.z);
 

@@ -52,7 +52,7 @@ public class UpgradePredictor : IUpgradePredictor
 
 	public UpgradeTypes Type { get; private set; }
 
-	public void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState)
+	public void SetCurrentLevelAndOffset(int currentLevel, int levelOffset, bool updateState = true)
 	{
 		if (_currentLevel != currentLevel || _levelOffset != levelOffset)
 		{
@@ -64,7 +64,7 @@ public class UpgradePredictor : IUpgradePredictor
 		}
 	}
 
-	public void SetCoins(BigInteger coins, bool updateState)
+	public void SetCoins(BigInteger coins, bool updateState = true)
 	{
 		if (BigInteger.Compare(_coins, coins) != 0)
 		{

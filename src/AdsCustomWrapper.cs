@@ -3,25 +3,11 @@ using AdinCubeUnitySDK.Scripts.Banner;
 using AdinCubeUnitySDK.Scripts.Interstitial;
 using AdinCubeUnitySDK.Scripts.Rewarded;
 using UnityEngine;
+using EEvents = AdsConstants.EEvents;
+using EStates = AdsConstants.EStates;
 
-public class VideoAdsCustomWrapper : MonoBehaviour
+public class AdsCustomWrapper : MonoBehaviour, IAdsWrapper
 {
-    public enum EEvents
-    {
-        Opened,
-        Closed,
-        Reward,
-        Error
-    }
-
-    public enum EStates
-    {
-        Null,
-        Caching,
-        Ready,
-        Showing
-    }
-
     #region Fields
 
     private EStates _state;
@@ -230,6 +216,11 @@ public class VideoAdsCustomWrapper : MonoBehaviour
         {
             AdFetchError("force cache after suspend");
         }
+    }
+
+    public bool AnyVideoIsShowing()
+    {
+        return _state == EStates.Showing || _interstitialIsShown;
     }
 
     #endregion

@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using ProjectileTypes = Constants.OtherObjects.ProjectileTypes;
+
+// A shot of the battle: snowball, cannonball, arrow, poison drop or a dragon's missile. The
+// manager sets its type and place, then moves it every frame (CustomUpdate) and checks it every
+// 0.05 s (InfrequentUpdate). It reports each enemy it touches and, when its flight is over,
+// OnDestroy; the manager then gives it back to the pool. Speeds are in units per second.
+public class ProjectileController : MonoBehaviour
+{
+    // Monsters and bosses stand at this height under the manager.
+    private const float GROUND_Y = -3.56f;
+    private const float DRAGON_FIREBALL_SPEED = 10f;
+
+    public event Action<ProjectileController, GameObject> OnEnemyContacted;
+    public event Action<ProjectileController> OnDestroy;
+
+    private IGameplayManager manager;
+    private PlayerController player;
+    private tk2dSprite sprite;
+    private AreaCaster raycaster;
+    private HashSet<GameObject> contactedEnemiesHashSet;
+    private InvisibleButton linkedInvisibleButton;
+    private Vector2 velocity;
+    private float gravity;
+    private float spin;
+    private Vector2 dragonFireballTarget;
+    private bool rolling;
+    private bool finished;
+
+    public ProjectileTypes Type { get; private set; }
+    public Constants.Gameplay.DragonHelperTypes Caster { get; private set; }
+    public int DamageMultiplier { get; set; }
+    public EllipsoidParticleEmitter LinkedParticles { get; set; }
+
+    // The tap area that follows a skull. A tap on it (enabled with the ControlledSkeletonHeads
+    // artefact) blows the skull up where it is.
+    public InvisibleButton LinkedInvisibleButton
+    {
+        get { return linkedInvisibleButton; }
+        set
+        {
+            if (linkedInvisibleButton != null)
+            {
+                linkedInvisibleButton.OnDown -= HandleLinkedInvisibleButtonOnDown;
+            }
+            linkedInvisibleButton = value;
+            if (linkedInvisibleButton != null)
+            {
+                linkedInvisibleButton.OnDown += HandleLinkedInvisibleButtonOnDown;
+            }
+        }
+    }
+
+    private void Awake()
+    {
+        sprite = GetComponentInChildren<tk2dSprite>();
+        raycaster = new AreaCaster(4, "LEnemies");
+        contactedEnemiesHashSet = new HashSet<GameObject>();
+    }
+
+    // Called first for every shot, as the object comes from the pool: clears what the last shot
+    // left.
+    public void SetType(ProjectileTypes newType)
+    {
+        Type = newType;
+        Caster = Constants.Gameplay.DragonHelperTypes.Null;
+        DamageMultiplier = 1;
+        LinkedParticles = null;
+        LinkedInvisibleButton = null;
+        contactedEnemiesHashSet.Clear();
+        rolling = false;
+        finished = false;
+        transform.rotation = Quaternion.identity;
+        sprite.scale = Vector3.one;
+        sprite.SetSprite(MainManager.Instance.GameplayAtlas, "projectile" + newType);
+    }
+
+    // A dragon fireball flies straight to the target point and looks like its dragon's.
+    public void SetDragonFireballData(Vector2 targetPosition, Constants.Gameplay.DragonHelperTypes caster)
+    {
+        dragonFireballTarget = targetPosition;
+        Caster = caster;
+        sprite.SetSprite(MainManager.Instance.GameplayAtlas, "projectile" + Type + caster);
+    }
+
+    public void UpgradeToCritical()
+    {
+        DamageMultiplier = MainManager.Instance.DynamicBalanceData.DragonCriticalDamageMultiplier;
+        sprite.scale = new Vector3(1.5f, 1.5f, 1f);
+    }
+
+    // Launches the shot. index tells apart shots fired together: each further cannonball of a
+    // volley flies farther, and an arrow from the bow (0) goes up while one from the camera's left
+    // edge (1) flies flat.
+    public void Init(IGameplayManager gameplayManager, PlayerController gameplayPlayer, int index)
+    {
+        manager = gameplayManager;
+        player = gameplayPlayer;
+        velocity = Vector2.zero;
+        gravity = 15f;
+        spin = 0f;
+        switch (Type)
+        {
+            case ProjectileTypes.PoisonDrop:
+            case ProjectileTypes.PoisonSupportDrop:
+            case ProjectileTypes.PoisonDropByCloud:
+            case ProjectileTypes.Poison:
+                gravity = 30f;
+                break;
+            case ProjectileTypes.Cannonball:
+                velocity = new Vector2(4f + index * 0.75f, 6f);
+                spin = -360f;
+                break;
+            case ProjectileTypes.Arrow:
+                velocity = index == 0 ? new Vector2(9f, 9f) : new Vector2(12f, 3f);
+                break;
+            case ProjectileTypes.ArmorArrow:
+                velocity = new Vector2(10f, 2f);
+                break;
+            case ProjectileTypes.GorinichDagger:
+                velocity = new Vector2(9f, 0f);
+                spin = -720f;
+                break;
+            case ProjectileTypes.SkeletonBomb:
+                velocity = new Vector2(4f, 5f);
+                spin = -180f;
+                break;
+            case ProjectileTypes.PhoenixAsteroid:
+                velocity = new Vector2(6f, -2f);
+                break;
+            case ProjectileTypes.GreyHurricane:
+                velocity = new Vector2(5f, -4f);
+                spin = 720f;
+                break;
+            case ProjectileTypes.VikingAxe:
+                velocity = new Vector2(6f, 4f);
+                spin = -720f;
+                break;
+            case ProjectileTypes.RoyalRuby:
+                velocity = new Vector2(8f, 2f);
+                spin = -360f;
+                break;
+            case ProjectileTypes.DragonFireball:
+                gravity = 0f;
+                break;
+        }
+    }
+
+    public void CustomUpdate()
+    {
+        if (finished)
+        {
+            return;
+        }
+
+        float deltaTime = Time.smoothDeltaTime;
+        Vector2 position = transform.position;
+        if (Type == ProjectileTypes.DragonFireball)
+        {
+            position = Vector2.MoveTowards(position, dragonFireballTarget, DRAGON_FIREBALL_SPEED * deltaTime);
+        }
+        else
+        {
+            velocity.y -= gravity * deltaTime;
+            position += velocity * deltaTime;
+            if (rolling)
+            {
+                // On the ground it also moves back with the world as the player walks.
+                position.x -= player.Speed.x / 100f * deltaTime * 60f;
+            }
+        }
+        transform.position = new Vector3(position.x, position.y, transform.position.z);
+
+        if (spin != 0f)
+        {
+            transform.Rotate(Vector3.forward * spin * deltaTime);
+        }
+        else if (Type == ProjectileTypes.Arrow || Type == ProjectileTypes.ArmorArrow)
+        {
+            transform.rotation = Quaternion.AngleAxis(Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg, Vector3.forward);
+        }
+
+        raycaster.UpdateWithCircle(position, GetBounds().extents.x);
+        for (int i = 0; i < raycaster.NumContactedColliders; i++)
+        {
+            GameObject enemy = raycaster.ContactingCollidersArray[i].gameObject;
+            // An enemy is reported once; only the hurricane goes on through the enemies it hits.
+            if (contactedEnemiesHashSet.Add(enemy))
+            {
+                if (GetIfExplodes())
+                {
+                    Explode();
+                    return;
+                }
+                if (OnEnemyContacted != null)
+                {
+                    OnEnemyContacted(this, enemy);
+                }
+                if (Type != ProjectileTypes.GreyHurricane)
+                {
+                    Finish();
+                    return;
+                }
+            }
+        }
+
+        float groundY = manager.transform.position.y + GROUND_Y;
+        if (Type == ProjectileTypes.DragonFireball)
+        {
+            if (position == dragonFireballTarget)
+            {
+                Finish();
+            }
+        }
+        else if (!rolling && velocity.y < 0f && position.y - GetBounds().extents.y <= groundY)
+        {
+            if (GetIfExplodes())
+            {
+                Explode();
+            }
+            else if (Type == ProjectileTypes.Cannonball || Type == ProjectileTypes.GreyHurricane)
+            {
+                // Cannonballs and the hurricane go on rolling along the ground.
+                rolling = true;
+                velocity.y = 0f;
+                gravity = 0f;
+                transform.position = new Vector3(position.x, groundY + GetBounds().extents.y, transform.position.z);
+            }
+            else
+            {
+                Finish();
+            }
+        }
+    }
+
+    // Ends the flight of a shot that has left the camera to the side or below.
+    public void InfrequentUpdate()
+    {
+        Rect cameraRect = MainManager.Instance.GlobalCameraRect;
+        Bounds bounds = GetBounds();
+        if (!finished && (transform.position.x - bounds.extents.x > cameraRect.xMax || transform.position.x + bounds.extents.x < cameraRect.xMin || transform.position.y + bounds.extents.y < cameraRect.yMin))
+        {
+            Finish();
+        }
+    }
+
+    public Bounds GetBounds()
+    {
+        return sprite.GetBounds();
+    }
+
+    // Skulls and asteroids blow up on the first enemy or the ground and hurt everything around;
+    // the manager finds the enemies, so the projectile itself is given as the contact.
+    private bool GetIfExplodes()
+    {
+        return Type == ProjectileTypes.SkeletonBomb || Type == ProjectileTypes.PhoenixAsteroid;
+    }
+
+    private void Explode()
+    {
+        if (OnEnemyContacted != null)
+        {
+            OnEnemyContacted(this, gameObject);
+        }
+        Finish();
+    }
+
+    private void Finish()
+    {
+        finished = true;
+        if (OnDestroy != null)
+        {
+            OnDestroy(this);
+        }
+    }
+
+    private void HandleLinkedInvisibleButtonOnDown(InvisibleButton target)
+    {
+        if (!finished)
+        {
+            Explode();
+        }
+    }
+}
