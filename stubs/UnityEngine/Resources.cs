@@ -1,4 +1,4 @@
-// UnityEngine.Resources and TextAsset: plain stand-in. Text assets are read from Resources/ beside the program; other assets are fresh blank objects named after the path.
+// UnityEngine.Resources and TextAsset: plain stand-in. Text assets are read from Resources/ beside the program; prefabs are objects outside the scene (components named by an optional <path>.prefab file); other assets are fresh blank objects named after the path.
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -21,11 +21,24 @@ namespace UnityEngine
 		{
 			string assetName = Path.GetFileName(path);
 			if (systemTypeInstance == typeof(TextAsset)) return LoadText(path);
-			if (systemTypeInstance == typeof(GameObject)) return new GameObject(assetName, false);
-			if (typeof(Component).IsAssignableFrom(systemTypeInstance))
+			if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance))
 			{
 				GameObject prefab = new GameObject(assetName, false);
-				return systemTypeInstance == typeof(Transform) ? prefab.transform : prefab.AddComponent(systemTypeInstance);
+				// Resources/<path>.prefab, when present, names the prefab's components, one type name a line (UnityEngine types with their namespace).
+				string description = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab");
+				if (File.Exists(description))
+				{
+					foreach (string line in File.ReadAllLines(description))
+					{
+						if (line.Trim().Length > 0) prefab.AddComponent(Type.GetType(line.Trim(), true));
+					}
+				}
+				if (systemTypeInstance == typeof(GameObject)) return prefab;
+				foreach (Component c in prefab.components)
+				{
+					if (systemTypeInstance.IsInstanceOfType(c)) return c;
+				}
+				return prefab.AddComponent(systemTypeInstance);
 			}
 			Object asset = systemTypeInstance.GetConstructor(Type.EmptyTypes) != null ? (Object)Activator.CreateInstance(systemTypeInstance) : (Object)RuntimeHelpers.GetUninitializedObject(systemTypeInstance);
 			asset.name = assetName;
