@@ -39,7 +39,7 @@ public static class Program
 	}
 
 	// The boot scene: MainManager's object holds the SoundManager and the splash sprite with its two scrolls.
-	static GameObject BuildBootScene()
+	public static GameObject BuildBootScene()
 	{
 		GameObject boot = new GameObject("MainManager");
 		new GameObject("SoundManager").AddComponent<SoundManager>().transform.SetParent(boot.transform);
@@ -72,7 +72,7 @@ public static class Program
 	}
 
 	// LateInitCoroutine has run to its end once the splash has faded out after the scene request.
-	static bool LoadingFinished(MainManager game)
+	public static bool LoadingFinished(MainManager game)
 	{
 		return game.SaveFile != null && SceneManager.GetActiveScene().buildIndex > 0 && !game.GetComponentInChildren<tk2dSprite>(true).gameObject.activeSelf;
 	}
