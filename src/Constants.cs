@@ -335,7 +335,7 @@ namespace Constants
 
 		public enum ProjectileTypes
 		{
-			Snowball, Cannonball, Arrow, PoisonDrop, PoisonSupportDrop, PoisonDropByCloud, Poison, DragonFireball,
+			Snowball, Cannonball, Arrow, PoisonDrop, PoisonSupportDrop, DragonFireball,
 			SkeletonBomb, GreyHurricane, ArmorArrow, PhoenixAsteroid, VikingAxe, GorinichDagger, RoyalRuby
 		}
 	}

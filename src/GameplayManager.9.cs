@@ -477,7 +477,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 
     public void DropPoison(bool normalDrop) {
         var poison = miniPool.GetProjectileFromPool();
-        poison.SetType(normalDrop ? Constants.OtherObjects.ProjectileTypes.Poison : Constants.OtherObjects.ProjectileTypes.PoisonDropByCloud);
+        poison.SetType(normalDrop ? Constants.OtherObjects.ProjectileTypes.PoisonDrop : Constants.OtherObjects.ProjectileTypes.PoisonSupportDrop);
 
         poison.transform.parent = transform;
 

@@ -105,8 +105,6 @@ public class ProjectileController : MonoBehaviour
         {
             case ProjectileTypes.PoisonDrop:
             case ProjectileTypes.PoisonSupportDrop:
-            case ProjectileTypes.PoisonDropByCloud:
-            case ProjectileTypes.Poison:
                 gravity = 30f;
                 break;
             case ProjectileTypes.Cannonball:
