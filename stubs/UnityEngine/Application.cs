@@ -12,7 +12,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string version { get { return "1.0"; } }
+		// The game's own version: its save migrations run for saves of 1.37 and older, so it is newer than that.
+		public static string version { get { return "1.38"; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return false; } }
 		public static RuntimePlatform platform { get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; } }

@@ -19,6 +19,8 @@ public static class Boot
 	public static void NewWorld()
 	{
 		FrameLoop.Reset();
+		// Facebook's SDK stays initialized for a process, and a second init gives MainManager no callback: start as a new process finds it.
+		typeof(Facebook.Unity.FB).GetProperty("IsInitialized").SetValue(null, false);
 		DOTween.KillAll();
 	}
 
