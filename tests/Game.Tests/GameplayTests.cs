@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Reflection;
+using ScottGarland;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// GameplayManager runs only inside the battle scene (its Start places and wires some forty scene objects), so its rules are
+// tested where they leave it: the save and reset it ends a travel or reborn with, the language screen it sends the player
+// to, and the objective it counts kills on. LanguageSelectManager runs its own scene, built here as Unity's loader would.
+public class GameplayTests
+{
+	static void Reload(MainManager game)
+	{
+		for (int frame = 0; !Program.LoadingFinished(game); frame++)
+		{
+			Assert.True(frame < 3000, "the reload did not finish");
+			Boot.Step(1f / 30f);
+		}
+	}
+
+	// TravelToNextKingdom ends with Save(true) and ResetGame(true): the game reloads into the battle with the new kingdom.
+	[Fact]
+	public void TravelSavesTheNewKingdomAndTheResetReloadsIt()
+	{
+		MainManager game = Boot.Game(true);
+		string player = game.PlayerID;
+		int resets = 0;
+		game.OnReset += () => resets++;
+		// GameplayManager writes its state into the save on OnSave; these are what a travel past mega boss 10 leaves.
+		game.OnSave += () => { game.SaveFile.worldLevel = 2; game.SaveFile.megaBossLevel = 1; game.SaveFile.chapterLevel = 11; game.SaveFile.skulls = 125; };
+		game.Save(true);
+		game.ResetGame(true);
+		Assert.Equal(1, resets);
+		Reload(game);
+
+		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+		Assert.Equal(player, game.PlayerID);
+		Assert.Equal((2, 1, 11), (game.SaveFile.worldLevel, game.SaveFile.megaBossLevel, game.SaveFile.chapterLevel));
+		Assert.Equal(new BigInteger(125), game.SaveFile.skulls);
+
+		// The genuine warning's reset deletes the saves in its callback, before the loader reads them: a new player.
+		game.ResetGame(true, false, () => game.SpecialCallbackNukeSaves(true));
+		Reload(game);
+		Assert.Equal(2, resets);
+		Assert.NotEqual(player, game.PlayerID);
+		Assert.Equal(1, game.SaveFile.worldLevel);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	// Accepting the language change saves and resets into scene 4; picking a flag there changes the language at once and
+	// OK resets back into the battle with the same save.
+	[Fact]
+	public void LanguageChangeGoesThroughTheLanguageSceneAndBackToTheBattle()
+	{
+		MainManager game = Boot.Game(true);
+		string player = game.PlayerID;
+		game.Save(true);
+		game.ResetGame(false, true, null);
+		Reload(game);
+		Assert.Equal(4, SceneManager.GetActiveScene().buildIndex);
+
+		GameObject root = new GameObject("LanguageSelect");
+		root.SetActive(false);
+		LanguageSelectManager screen = root.AddComponent<LanguageSelectManager>();
+		SceneBuilder.Fill(screen, 2);
+		List<LanguageSelectItem> items = Private<List<LanguageSelectItem>>(screen, "_items");
+		foreach (LocalizationManager.Languages language in new[] { LocalizationManager.Languages.English, LocalizationManager.Languages.Chinese })
+		{
+			LanguageSelectItem item = (LanguageSelectItem)SceneBuilder.Child(screen, language.ToString(), typeof(LanguageSelectItem), 1);
+			typeof(LanguageSelectItem).GetField("language", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(item, language);
+			items.Add(item);
+		}
+		root.SetActive(true);
+		Boot.Step(1f / 30f);
+
+		Assert.Equal((1f, 0.5f), (Flag(items[0]), Flag(items[1])));
+		Private<tk2dUIItem>(items[1], "button").SimulateClick();
+		Assert.Equal(LocalizationManager.Languages.Chinese, game.GlobalLocalization.CurrentLanguage);
+		Assert.Equal((0.5f, 1f), (Flag(items[0]), Flag(items[1])));
+		Assert.Equal(game.GlobalLocalization.GetEntry(LocalizationManager.Entries.OK), Private<tk2dTextMesh>(screen, "_okButtonText").text);
+
+		Private<tk2dUIItem>(screen, "_okButton").SimulateClick();
+		Reload(game);
+		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+		Assert.Equal(player, game.PlayerID);
+		Assert.Equal(LocalizationManager.Languages.Chinese, game.GlobalLocalization.CurrentLanguage);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	// A new player's objective, as GameplayManager builds it from the save, counted as its kill handler counts it: the
+	// boss is launched on the kill that completes it, and only once. A boss objective counts its health down instead.
+	[Fact]
+	public void KillObjectiveCompletesOnItsTargetKillAndBossObjectiveAtZeroHealth()
+	{
+		MainManager game = Boot.Game(true);
+		SaveContainer save = game.SaveFile;
+		ObjectiveData objective = new ObjectiveData(save.activeObjectiveType, save.activeObjectiveStartValue, save.activeObjectiveTargetValue, save.activeObjectiveCurrentValue);
+		Assert.Equal(ObjectiveData.Types.KillMonstersToMakeBossAppear, objective.Type);
+		Assert.Equal(game.DynamicBalanceData.MonstersToKillToMakeBossAppearList[0], objective.TargetValue);
+
+		int kills = 0, launches = 0;
+		for (int monster = 0; monster < 100; monster++)
+		{
+			if (objective.Type == ObjectiveData.Types.KillMonstersToMakeBossAppear && !objective.IsCompleted())
+			{
+				objective.CurrentValue++;
+				kills++;
+				if (objective.IsCompleted()) launches++;
+			}
+		}
+		Assert.Equal(objective.TargetValue, new BigInteger(kills));
+		Assert.Equal(1, launches);
+		Assert.Equal(1f, objective.GetProgressPercentage());
+
+		ObjectiveData boss = new ObjectiveData(ObjectiveData.Types.KillBoss, 400, 0, 400);
+		boss.CurrentValue = 100;
+		Assert.Equal(0.25f, boss.GetProgressPercentage());
+		Assert.False(boss.IsCompleted());
+		boss.CurrentValue = -5;
+		Assert.True(boss.IsCompleted());
+	}
+
+	static float Flag(LanguageSelectItem item)
+	{
+		return Private<tk2dSprite>(item, "flagSprite").color.a;
+	}
+
+	static T Private<T>(object target, string name)
+	{
+		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+	}
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// UITopGUIOverlay's queue, as GameplayManager uses it: windows, block screens and tutorial steps shown one at a time.
+public class OverlayQueueTests
+{
+	// The overlay as the battle scene holds it: every [SerializeField] reference a child object with its component.
+	static UITopGUIOverlay BuildOverlay()
+	{
+		Boot.Game(true);
+		GameObject root = new GameObject("TopGUIOverlay");
+		root.SetActive(false);
+		UITopGUIOverlay overlay = root.AddComponent<UITopGUIOverlay>();
+		SceneBuilder.Fill(overlay, 3);
+		root.SetActive(true);
+		overlay.Init();
+		return overlay;
+	}
+
+	static T Field<T>(object target, string name)
+	{
+		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+	}
+
+	[Fact]
+	public void QueuedWindowsShowOneAtATimeWithTheDimAndTimeStopped()
+	{
+		UITopGUIOverlay overlay = BuildOverlay();
+		tk2dSlicedSprite fade = Field<tk2dSlicedSprite>(overlay, "fadeSprite");
+		int shownA = 0, shownB = 0;
+		Assert.False(fade.gameObject.activeSelf);
+
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(overlay.MessageWindow, () => shownA++));
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(overlay.MiniMessageWindow, () => shownB++));
+		Boot.Step(0.1f, 5);
+
+		Assert.True(overlay.MessageWindow.gameObject.activeSelf);
+		Assert.Equal(Vector3.one, Field<Transform>(overlay.MessageWindow, "_container").localScale);
+		Assert.False(overlay.MiniMessageWindow.gameObject.activeSelf);
+		Assert.Equal((1, 0), (shownA, shownB));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(fade.gameObject.activeSelf);
+		Assert.Equal(0.75f, fade.color.a, 3);
+
+		overlay.RemoveActiveParams();
+		Boot.Step(0.1f, 5);
+		Assert.False(overlay.MessageWindow.gameObject.activeSelf);
+		Assert.True(overlay.MiniMessageWindow.gameObject.activeSelf);
+		Assert.Equal((1, 1), (shownA, shownB));
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(0.75f, fade.color.a, 3);
+
+		overlay.RemoveActiveParams();
+		Boot.Step(0.1f, 5);
+		Assert.False(overlay.MiniMessageWindow.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(fade.gameObject.activeSelf);
+		Assert.False(Field<BoxCollider>(overlay, "delayedBlocker").gameObject.activeSelf);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
+	public void CriticalEntriesGoAheadOfQueuedOnesButNeverReplaceTheActiveOne()
+	{
+		UITopGUIOverlay overlay = BuildOverlay();
+		List<string> shown = new List<string>();
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(overlay.MessageWindow, () => shown.Add("first")));
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(overlay.RewardGetWindow, () => shown.Add("normal")));
+		overlay.EnqueueParamsCritical(new TopGuiOverlayQueueParamsWindow(overlay.WaitWindow, () => shown.Add("critical")));
+		Assert.Equal(new[] { "first" }, shown);
+
+		overlay.RemoveActiveParams();
+		Assert.Equal(new[] { "first", "critical" }, shown);
+		overlay.RemoveActiveParams();
+		Assert.Equal(new[] { "first", "critical", "normal" }, shown);
+		Boot.Step(0.1f, 5);
+		Assert.True(overlay.RewardGetWindow.gameObject.activeSelf);
+		Assert.False(overlay.WaitWindow.gameObject.activeSelf);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	// A block screen lifts the listed transforms in front of the blocker, keeps time running and releases itself after its
+	// delay in game time; overlapping blocks (a window's show and hide) keep the blocker up until the last one ends.
+	[Fact]
+	public void BlockScreenReleasesItselfAfterItsDelayAndHoldsTheBlockerWhileAnyBlockRuns()
+	{
+		UITopGUIOverlay overlay = BuildOverlay();
+		BoxCollider blocker = Field<BoxCollider>(overlay, "delayedBlocker");
+		Transform button = new GameObject("AttackButton").transform;
+		button.position = new Vector3(1f, 2f, 5f);
+		int activated = 0, deactivated = 0, tutorialShown = 0;
+
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(overlay.BannerWindow, null, null, false));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(blocker.gameObject.activeSelf);
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsBlockScreen(1f, new List<Transform> { button }, () => activated++, () => deactivated++, "tut"));
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsTutorial(Constants.Gameplay.TutorialTypes.UpgradesButton, () => tutorialShown++));
+		overlay.RemoveActiveParams();
+
+		Assert.Equal(1, activated);
+		Assert.Equal(blocker.transform.position.z - 1f, button.position.z);
+		Assert.Equal(1f, Time.timeScale);
+		Boot.Step(0.1f, 3);
+		Assert.False(overlay.BannerWindow.gameObject.activeSelf);
+		Assert.True(blocker.gameObject.activeSelf);
+		Assert.Equal(0, deactivated);
+
+		Boot.Step(0.1f, 8);
+		Assert.Equal((1, 5f), (deactivated, button.position.z));
+		Assert.False(blocker.gameObject.activeSelf);
+		Assert.Equal(1, tutorialShown);
+		Assert.True(overlay.Tutorial.gameObject.activeSelf);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	// Tutorial steps stay until removed; RemoveParamsByTag drops the active entry and only the leading run of that tag.
+	[Fact]
+	public void RemoveByTagDropsTheActiveEntryAndTheLeadingRunOfThatTag()
+	{
+		UITopGUIOverlay overlay = BuildOverlay();
+		List<string> shown = new List<string>();
+		foreach (string tag in new[] { "tutA", "tutA", "tutB", "tutA" })
+		{
+			overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsTutorial(Constants.Gameplay.TutorialTypes.MapButton, () => shown.Add(tag), tag));
+		}
+		Boot.Step(0.5f, 4);
+		Assert.Equal(new[] { "tutA" }, shown);
+		Assert.True(overlay.Tutorial.gameObject.activeSelf);
+
+		overlay.RemoveParamsByTag("tutA");
+		Assert.Equal(new[] { "tutA", "tutB" }, shown);
+		overlay.RemoveParamsByTag("tutB");
+		Assert.Equal(new[] { "tutA", "tutB", "tutA" }, shown);
+		Assert.Equal(0f, Time.timeScale);
+
+		overlay.RemoveActiveParams();
+		Assert.False(overlay.Tutorial.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(FrameLoop.Errors);
+	}
+}
+
+// What Unity's scene loader does for the objects a test builds: each empty [SerializeField] (or public) component
+// reference gets a child object holding that component, to the given depth; arrays and lists start empty.
+public static class SceneBuilder
+{
+	public static void Fill(Component owner, int depth)
+	{
+		for (Type type = owner.GetType(); type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Type fieldType = field.FieldType;
+				if (field.GetValue(owner) != null || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)) continue;
+				if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && depth > 0)
+				{
+					field.SetValue(owner, Child(owner, field.Name, fieldType, depth - 1));
+				}
+				else if (fieldType.IsArray)
+				{
+					field.SetValue(owner, Array.CreateInstance(fieldType.GetElementType(), 0));
+				}
+				else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					field.SetValue(owner, Activator.CreateInstance(fieldType));
+				}
+			}
+		}
+	}
+
+	public static Component Child(Component parent, string name, Type type, int depth)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform);
+		if (type == typeof(Transform)) return go.transform;
+		Component c = go.AddComponent(type);
+		if (c is tk2dUIItem) go.AddComponent<BoxCollider>();
+		if (c is MonoBehaviour) Fill(c, depth);
+		return c;
+	}
+}
