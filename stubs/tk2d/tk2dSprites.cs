@@ -168,9 +168,9 @@ public static class tk2dSystem
 {
 	public static string CurrentPlatform { get; set; }
 
-	// A blank placeholder asset named as asked.
+	// A blank placeholder asset named as asked: an asset, not a scene object, so scene loads keep it.
 	public static T LoadResourceByName<T>(string name) where T : Component
 	{
-		return new GameObject(name).AddComponent<T>();
+		return new GameObject(name, false).AddComponent<T>();
 	}
 }
