@@ -45,35 +45,13 @@ public class BattleTests
 		return go.AddComponent<T>();
 	}
 
-	// What the scene loader does: every [SerializeField] left empty gets a child object named after it holding its type.
-	static void Wire(Component target)
-	{
-		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
-		{
-			if (field.GetCustomAttribute<SerializeField>() == null || field.GetValue(target) != null) continue;
-			if (field.FieldType == typeof(GameObject)) field.SetValue(target, Add<Transform>(field.Name, target.transform).gameObject);
-			else if (typeof(Component).IsAssignableFrom(field.FieldType))
-			{
-				GameObject child = Add<Transform>(field.Name, target.transform).gameObject;
-				Component value = field.FieldType == typeof(Transform) ? child.transform : child.AddComponent(field.FieldType);
-				field.SetValue(target, value);
-				if (value is ScrollWithText) Wire(value);
-			}
-		}
-	}
-
-	static T Get<T>(object target, string field)
-	{
-		return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-	}
-
 	// A monster or boss: the body is its own transform, the fall animator sits in its container, burning on a child.
 	static T Enemy<T>(Transform parent, string bodyField) where T : MonoBehaviour
 	{
 		T enemy = Add<T>(typeof(T).Name, parent);
 		enemy.GetType().GetField(bodyField, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(enemy, enemy.transform);
-		Wire(enemy);
-		Get<Animator>(enemy, "fallAnimator").transform.SetParent(Get<Transform>(enemy, "fallAnimationContainer"), false);
+		SceneBuilder.Fill(enemy, 2);
+		SceneBuilder.Field<Animator>(enemy, "fallAnimator").transform.SetParent(SceneBuilder.Field<Transform>(enemy, "fallAnimationContainer"), false);
 		Add<EllipsoidParticleEmitter>("FireParticles", Add<HittableByFire>("Fire", enemy.transform).transform);
 		return enemy;
 	}
@@ -88,7 +66,7 @@ public class BattleTests
 	// The stand-in Animator plays no clip: the fall clip's drop below the camera is made here.
 	static void PlayFall(Component enemy)
 	{
-		Get<Animator>(enemy, "fallAnimator").transform.localPosition = new Vector3(0f, -30f, 0f);
+		SceneBuilder.Field<Animator>(enemy, "fallAnimator").transform.localPosition = new Vector3(0f, -30f, 0f);
 	}
 
 	static void Run(Func<bool> done, Action frame, int maxFrames = 2000)
@@ -113,21 +91,21 @@ public class BattleTests
 		Assert.Equal(baseHealth, monster.Health);
 		Assert.Equal(Constants.Layers.ENEMIES, monster.gameObject.layer);
 		Assert.StartsWith("m01", monster.EnemyTag);
-		Assert.StartsWith("monster_01_", Get<tk2dSprite>(monster, "sprite").CurrentSprite.name);
+		Assert.StartsWith("monster_01_", SceneBuilder.Field<tk2dSprite>(monster, "sprite").CurrentSprite.name);
 
 		var died = new List<MonsterController>();
 		var finished = new List<Hit>();
 		monster.OnMonsterDied += m => { died.Add(m); Assert.True(m.IsStillAlive); };
 		Assert.Equal(Hit.Injured, monster.Hit(1, 1f, Damage.Regular, false, (m, r) => finished.Add(r)));
 		Assert.Equal(baseHealth - 1, monster.Health);
-		Assert.Equal((float)BigInteger.ToInt32(baseHealth - 1) / BigInteger.ToInt32(baseHealth), Get<tk2dUIProgressBar>(monster, "healthBar").Value, 4);
+		Assert.Equal((float)BigInteger.ToInt32(baseHealth - 1) / BigInteger.ToInt32(baseHealth), SceneBuilder.Field<tk2dUIProgressBar>(monster, "healthBar").Value, 4);
 		Assert.Empty(died);
 
 		Assert.Equal(Hit.Defeated, monster.Hit(baseHealth - 1, 1f, Damage.Cannon, true, (m, r) => finished.Add(r)));
 		Assert.Equal(new[] { monster }, died);
 		Assert.False(monster.IsStillAlive);
 		Assert.Equal(Constants.Layers.DEFAULT, monster.gameObject.layer);
-		Assert.False(Get<tk2dUIProgressBar>(monster, "healthBar").gameObject.activeSelf);
+		Assert.False(SceneBuilder.Field<tk2dUIProgressBar>(monster, "healthBar").gameObject.activeSelf);
 		Assert.Equal(Hit.NoResult, monster.Hit(5, 1f, Damage.Regular, false, (m, r) => finished.Add(r)));
 
 		// The finished callback waits for the body to fall below the camera, then the body is back under its parent.
@@ -137,7 +115,7 @@ public class BattleTests
 		Run(() => finished.Count > 0, () => { });
 		Assert.Equal(new[] { Hit.Defeated }, finished);
 		Assert.Equal(field, monster.transform.parent);
-		Assert.Equal(monster.transform, Get<Transform>(monster, "fallAnimationContainer").parent);
+		Assert.Equal(monster.transform, SceneBuilder.Field<Transform>(monster, "fallAnimationContainer").parent);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -155,12 +133,12 @@ public class BattleTests
 		monster.Init(1f, 0f, null, Constants.Enemy.MonsterTypes.Strong, 1, 2, false, 5, 2f, 6, 0);
 		Assert.Equal(baseHealth * 10, monster.InitialHealth);
 		Assert.Equal("f02", monster.EnemyTag);
-		Assert.Equal("fat_02", Get<tk2dSprite>(monster, "sprite").CurrentSprite.name);
+		Assert.Equal("fat_02", SceneBuilder.Field<tk2dSprite>(monster, "sprite").CurrentSprite.name);
 		Assert.Equal(Constants.Enemy.EnemyTypes.StrongMonster, monster.GetEnemyType());
 		// Spawned under the damage potion: 25% to 75% of its health left, shown on the bar.
 		monster.Init(1f, 0f, null, Constants.Enemy.MonsterTypes.Strong, 1, 2, true, 5, 2f, 6, 0);
 		Assert.InRange(BigInteger.ToInt32(monster.Health), BigInteger.ToInt32(monster.InitialHealth) / 4, BigInteger.ToInt32(monster.InitialHealth) * 3 / 4);
-		Assert.Equal(Utils.GetBigIntegerPercentage(monster.InitialHealth, monster.Health), Get<tk2dUIProgressBar>(monster, "healthBar").Value);
+		Assert.Equal(Utils.GetBigIntegerPercentage(monster.InitialHealth, monster.Health), SceneBuilder.Field<tk2dUIProgressBar>(monster, "healthBar").Value);
 	}
 
 	[Fact]
@@ -179,7 +157,7 @@ public class BattleTests
 
 		Assert.Equal(Hit.Defeated, a.Hit(0, 1f, Damage.Hypnotize, false, (m, r) => finished.Add(r)));
 		Assert.True(died);
-		Assert.True(Get<tk2dSprite>(a, "sprite").FlipX);
+		Assert.True(SceneBuilder.Field<tk2dSprite>(a, "sprite").FlipX);
 		Run(() => finished.Count > 0, () => { });
 
 		Assert.Equal(new[] { b, c }, met);
@@ -202,7 +180,7 @@ public class BattleTests
 
 		// Poison pays what it absorbed about five times a second (float drift makes it every fifth call, not fourth).
 		monster.PoisonDamageAbsorbed = 10;
-		Assert.NotEqual(Color.white, Get<tk2dSprite>(monster, "sprite").color);
+		Assert.NotEqual(Color.white, SceneBuilder.Field<tk2dSprite>(monster, "sprite").color);
 		ticks(40);
 		Assert.InRange(poison.Count, 8, 10);
 		Assert.All(poison, damage => Assert.Equal((BigInteger)10, damage));
@@ -210,8 +188,8 @@ public class BattleTests
 		monster.PoisonDamageAbsorbed = 0;
 		ticks(10);
 		Assert.Equal(paid, poison.Count);
-		Assert.Equal(Color.white, Get<tk2dSprite>(monster, "sprite").color);
-		Assert.False(Get<EllipsoidParticleEmitter>(monster, "poisonParticles").gameObject.activeSelf);
+		Assert.Equal(Color.white, SceneBuilder.Field<tk2dSprite>(monster, "sprite").color);
+		Assert.False(SceneBuilder.Field<EllipsoidParticleEmitter>(monster, "poisonParticles").gameObject.activeSelf);
 
 		// A stackable burn of 100 a second for 1 s pays 20 five times; re-initialising a pooled monster must not double the ticks.
 		monster.Init(1f, 0f, null, Constants.Enemy.MonsterTypes.Normal, 1, 1, false, 1, 1f, 1, 0);
@@ -254,7 +232,7 @@ public class BattleTests
 		Assert.Equal(Constants.Enemy.BossStates.Hidden, boss.State);
 		Assert.Equal("b03", boss.EnemyTag);
 		Assert.True(boss.CompareTag("Boss"));
-		Assert.Same(game.BossesAtlas, Get<tk2dSprite>(boss, "sprite").Collection);
+		Assert.Same(game.BossesAtlas, SceneBuilder.Field<tk2dSprite>(boss, "sprite").Collection);
 
 		boss.PrepareToRush(false);
 		Assert.Equal(Constants.Enemy.BossStates.ReadyToRush, boss.State);
@@ -281,7 +259,7 @@ public class BattleTests
 
 		boss.Hide();
 		Assert.Equal(Constants.Enemy.BossStates.Hidden, boss.State);
-		Assert.False(Get<tk2dSprite>(boss, "sprite").gameObject.activeSelf);
+		Assert.False(SceneBuilder.Field<tk2dSprite>(boss, "sprite").gameObject.activeSelf);
 		Assert.Equal(Constants.Gameplay.XBorderFar, boss.transform.localPosition.x);
 	}
 
@@ -331,8 +309,8 @@ public class BattleTests
 		Transform field = new GameObject("Gameplay").transform;
 		BossController boss = Boss(field);
 		boss.InitBoss(31, 1000, true, 250);
-		Assert.Same(game.BossesAtlas2, Get<tk2dSprite>(boss, "sprite").Collection);
-		Assert.Equal(0.25f, Get<tk2dUIProgressBar>(boss, "healthBar").Value);
+		Assert.Same(game.BossesAtlas2, SceneBuilder.Field<tk2dSprite>(boss, "sprite").Collection);
+		Assert.Equal(0.25f, SceneBuilder.Field<tk2dUIProgressBar>(boss, "healthBar").Value);
 		Assert.True(boss.AlreadyRushed);
 		boss.RestoreHealth();
 		Assert.Equal((BigInteger)1000, boss.Health);
@@ -355,12 +333,12 @@ public class BattleTests
 		mega.InitMegaBoss(12, 2, 5000);
 		Assert.Equal(Constants.Enemy.EnemyTypes.MegaBoss, mega.GetEnemyType());
 		Assert.Null(mega.EnemyTag);
-		Assert.Equal("megabossGhost_02", Get<tk2dSprite>(mega, "sprite").CurrentSprite.name);
-		Assert.True(Get<EllipsoidParticleEmitter>(mega, "ghostParticles").gameObject.activeSelf);
+		Assert.Equal("megabossGhost_02", SceneBuilder.Field<tk2dSprite>(mega, "sprite").CurrentSprite.name);
+		Assert.True(SceneBuilder.Field<EllipsoidParticleEmitter>(mega, "ghostParticles").gameObject.activeSelf);
 		mega.InitMegaBoss(12, 1, 5000);
 		Assert.Equal("mb12", mega.EnemyTag);
-		Assert.Equal("megaboss_02", Get<tk2dSprite>(mega, "sprite").CurrentSprite.name);
-		Assert.False(Get<EllipsoidParticleEmitter>(mega, "ghostParticles").gameObject.activeSelf);
+		Assert.Equal("megaboss_02", SceneBuilder.Field<tk2dSprite>(mega, "sprite").CurrentSprite.name);
+		Assert.False(SceneBuilder.Field<EllipsoidParticleEmitter>(mega, "ghostParticles").gameObject.activeSelf);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -536,8 +514,8 @@ public class BattleTests
 	static TreasureHorse Horse()
 	{
 		TreasureHorse horse = new GameObject("TreasureHorse").AddComponent<TreasureHorse>();
-		Wire(horse);
-		Get<tk2dUIItem>(horse, "turboButton").gameObject.AddComponent<BoxCollider>();
+		SceneBuilder.Fill(horse, 2);
+		SceneBuilder.Field<tk2dUIItem>(horse, "turboButton").gameObject.AddComponent<BoxCollider>();
 		horse.Init(new GameObject("HorseCave").AddComponent<tk2dTiledSprite>());
 		return horse;
 	}
@@ -550,8 +528,8 @@ public class BattleTests
 		horse.SetMirrorMode(false);
 		horse.SetDiamondMode(1, true);
 		horse.ApplySpeedPotion(true);
-		Transform button = Get<tk2dUIItem>(horse, "turboButton").transform;
-		Animator animator = Get<Animator>(horse, "horseAnimator");
+		Transform button = SceneBuilder.Field<tk2dUIItem>(horse, "turboButton").transform;
+		Animator animator = SceneBuilder.Field<Animator>(horse, "horseAnimator");
 		var arrivals = new List<bool>();
 		horse.OnHorseArrived += withDiamond => arrivals.Add(withDiamond);
 		Assert.Equal(game.GlobalCameraRect.xMin, button.position.x);
@@ -561,8 +539,8 @@ public class BattleTests
 		// At the right edge it turns, loaded with treasure (and this time a diamond); only the return is an arrival.
 		Run(() => horse.ReturningFromHangar, () => horse.CustomUpdate(true), 1000);
 		Assert.Empty(arrivals);
-		Assert.True(Get<tk2dSprite>(horse, "treasureSprite").gameObject.activeSelf);
-		Assert.True(Get<tk2dSprite>(horse, "diamondSprite").gameObject.activeSelf);
+		Assert.True(SceneBuilder.Field<tk2dSprite>(horse, "treasureSprite").gameObject.activeSelf);
+		Assert.True(SceneBuilder.Field<tk2dSprite>(horse, "diamondSprite").gameObject.activeSelf);
 		// A leg at four times the speed lasts a quarter of the income interval's half.
 		Assert.InRange(Time.time - start, game.DynamicBalanceData.TreasureIncomeInterval / 8f - 0.1f, game.DynamicBalanceData.TreasureIncomeInterval / 8f + 0.1f);
 
@@ -572,7 +550,7 @@ public class BattleTests
 		Assert.Equal(0f, animator.speed);
 		Run(() => arrivals.Count > 0, () => horse.CustomUpdate(true), 1000);
 		Assert.Equal(new[] { true }, arrivals);
-		Assert.False(Get<tk2dSprite>(horse, "treasureSprite").gameObject.activeSelf);
+		Assert.False(SceneBuilder.Field<tk2dSprite>(horse, "treasureSprite").gameObject.activeSelf);
 
 		// In mirror mode the twin's arrival at the left edge, as the horse reaches the right one, pays too.
 		horse.SetMirrorMode(true);
@@ -586,7 +564,7 @@ public class BattleTests
 	{
 		Boot.Game(true);
 		TreasureHorse horse = Horse();
-		Animator animator = Get<Animator>(horse, "horseAnimator");
+		Animator animator = SceneBuilder.Field<Animator>(horse, "horseAnimator");
 		var taps = new List<bool>();
 		horse.OnHorseTap += first => taps.Add(first);
 
@@ -670,14 +648,14 @@ public class BattleTests
 		Assert.Equal(new[] { "explode", "end" }, events);
 
 		InvisibleButton tapArea = new GameObject("TapArea").AddComponent<InvisibleButton>();
-		Wire(tapArea);
+		SceneBuilder.Fill(tapArea, 2);
 		Boot.Step(Frame);
 		events.Clear();
 		skull.SetType(Shot.SkeletonBomb);
 		skull.Init(gameplay, null, 0);
 		skull.LinkedInvisibleButton = tapArea;
-		Get<tk2dUIItem>(tapArea, "_button").SimulateClick();
-		Get<tk2dUIItem>(tapArea, "_button").SimulateClick();
+		SceneBuilder.Field<tk2dUIItem>(tapArea, "_button").SimulateClick();
+		SceneBuilder.Field<tk2dUIItem>(tapArea, "_button").SimulateClick();
 		Assert.Equal(new[] { "explode", "end" }, events);
 		Assert.Empty(FrameLoop.Errors);
 	}

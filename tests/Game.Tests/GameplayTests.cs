@@ -64,7 +64,7 @@ public class GameplayTests
 		root.SetActive(false);
 		LanguageSelectManager screen = root.AddComponent<LanguageSelectManager>();
 		SceneBuilder.Fill(screen, 2);
-		List<LanguageSelectItem> items = Private<List<LanguageSelectItem>>(screen, "_items");
+		List<LanguageSelectItem> items = SceneBuilder.Field<List<LanguageSelectItem>>(screen, "_items");
 		foreach (LocalizationManager.Languages language in new[] { LocalizationManager.Languages.English, LocalizationManager.Languages.Chinese })
 		{
 			LanguageSelectItem item = (LanguageSelectItem)SceneBuilder.Child(screen, language.ToString(), typeof(LanguageSelectItem), 1);
@@ -75,12 +75,12 @@ public class GameplayTests
 		Boot.Step(1f / 30f);
 
 		Assert.Equal((1f, 0.5f), (Flag(items[0]), Flag(items[1])));
-		Private<tk2dUIItem>(items[1], "button").SimulateClick();
+		SceneBuilder.Field<tk2dUIItem>(items[1], "button").SimulateClick();
 		Assert.Equal(LocalizationManager.Languages.Chinese, game.GlobalLocalization.CurrentLanguage);
 		Assert.Equal((0.5f, 1f), (Flag(items[0]), Flag(items[1])));
-		Assert.Equal(game.GlobalLocalization.GetEntry(LocalizationManager.Entries.OK), Private<tk2dTextMesh>(screen, "_okButtonText").text);
+		Assert.Equal(game.GlobalLocalization.GetEntry(LocalizationManager.Entries.OK), SceneBuilder.Field<tk2dTextMesh>(screen, "_okButtonText").text);
 
-		Private<tk2dUIItem>(screen, "_okButton").SimulateClick();
+		SceneBuilder.Field<tk2dUIItem>(screen, "_okButton").SimulateClick();
 		Reload(game);
 		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
 		Assert.Equal(player, game.PlayerID);
@@ -123,11 +123,6 @@ public class GameplayTests
 
 	static float Flag(LanguageSelectItem item)
 	{
-		return Private<tk2dSprite>(item, "flagSprite").color.a;
-	}
-
-	static T Private<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+		return SceneBuilder.Field<tk2dSprite>(item, "flagSprite").color.a;
 	}
 }

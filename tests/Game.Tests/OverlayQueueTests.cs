@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,16 +19,11 @@ public class OverlayQueueTests
 		return overlay;
 	}
 
-	static T Field<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-	}
-
 	[Fact]
 	public void QueuedWindowsShowOneAtATimeWithTheDimAndTimeStopped()
 	{
 		UITopGUIOverlay overlay = BuildOverlay();
-		tk2dSlicedSprite fade = Field<tk2dSlicedSprite>(overlay, "fadeSprite");
+		tk2dSlicedSprite fade = SceneBuilder.Field<tk2dSlicedSprite>(overlay, "fadeSprite");
 		int shownA = 0, shownB = 0;
 		Assert.False(fade.gameObject.activeSelf);
 
@@ -38,7 +32,7 @@ public class OverlayQueueTests
 		Boot.Step(0.1f, 5);
 
 		Assert.True(overlay.MessageWindow.gameObject.activeSelf);
-		Assert.Equal(Vector3.one, Field<Transform>(overlay.MessageWindow, "_container").localScale);
+		Assert.Equal(Vector3.one, SceneBuilder.Field<Transform>(overlay.MessageWindow, "_container").localScale);
 		Assert.False(overlay.MiniMessageWindow.gameObject.activeSelf);
 		Assert.Equal((1, 0), (shownA, shownB));
 		Assert.Equal(0f, Time.timeScale);
@@ -58,7 +52,7 @@ public class OverlayQueueTests
 		Assert.False(overlay.MiniMessageWindow.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(fade.gameObject.activeSelf);
-		Assert.False(Field<BoxCollider>(overlay, "delayedBlocker").gameObject.activeSelf);
+		Assert.False(SceneBuilder.Field<BoxCollider>(overlay, "delayedBlocker").gameObject.activeSelf);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -88,7 +82,7 @@ public class OverlayQueueTests
 	public void BlockScreenReleasesItselfAfterItsDelayAndHoldsTheBlockerWhileAnyBlockRuns()
 	{
 		UITopGUIOverlay overlay = BuildOverlay();
-		BoxCollider blocker = Field<BoxCollider>(overlay, "delayedBlocker");
+		BoxCollider blocker = SceneBuilder.Field<BoxCollider>(overlay, "delayedBlocker");
 		Transform button = new GameObject("AttackButton").transform;
 		button.position = new Vector3(1f, 2f, 5f);
 		int activated = 0, deactivated = 0, tutorialShown = 0;
@@ -141,45 +135,5 @@ public class OverlayQueueTests
 		Assert.False(overlay.Tutorial.gameObject.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Empty(FrameLoop.Errors);
-	}
-}
-
-// What Unity's scene loader does for the objects a test builds: each empty [SerializeField] (or public) component
-// reference gets a child object holding that component, to the given depth; arrays and lists start empty.
-public static class SceneBuilder
-{
-	public static void Fill(Component owner, int depth)
-	{
-		for (Type type = owner.GetType(); type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
-		{
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type fieldType = field.FieldType;
-				if (field.GetValue(owner) != null || (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)) continue;
-				if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract && depth > 0)
-				{
-					field.SetValue(owner, Child(owner, field.Name, fieldType, depth - 1));
-				}
-				else if (fieldType.IsArray)
-				{
-					field.SetValue(owner, Array.CreateInstance(fieldType.GetElementType(), 0));
-				}
-				else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
-				{
-					field.SetValue(owner, Activator.CreateInstance(fieldType));
-				}
-			}
-		}
-	}
-
-	public static Component Child(Component parent, string name, Type type, int depth)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform);
-		if (type == typeof(Transform)) return go.transform;
-		Component c = go.AddComponent(type);
-		if (c is tk2dUIItem) go.AddComponent<BoxCollider>();
-		if (c is MonoBehaviour) Fill(c, depth);
-		return c;
 	}
 }
