@@ -237,7 +237,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
         predictorTemp.SetMana(mana, false);
         predictorTemp.SetLastState(dragonHelperStatesDictionary[predictorTemp.HelperType].State, false);
         // As with hero predictors, only the last setter passes true.
-        predictorTemp.SetBaseDamage(player.GetActualDamage(), true);
+        predictorTemp.SetBaseDamage(player.GetActualDamage(1, false), true);
     }
 
     private void HandleUpgradePredictorStateChanged(UpgradePredictor predictor) {
@@ -263,7 +263,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
         // The upgrades icon effect is shown only in the first mega-boss cycle, up to the rush
         // interval, while a hero upgrade is affordable and monster health is more than twice the
         // player's damage.
-        gui.GameplayBar.SetUpgradesIconEffects(actualMegabossLevel == 1 && bossLevel <= MainManager.Instance.DynamicBalanceData.MegaBossRushInterval && heroUpgradeIsAvailable && Utils.MultiplyBigIntegerByFloat(MainManager.Instance.DynamicBalanceData.MonstersHealthList[monstersLevel - 1], monstersHealthKingdomMultiplier) > player.GetActualDamage() * 2L);
+        gui.GameplayBar.SetUpgradesIconEffects(actualMegabossLevel == 1 && bossLevel <= MainManager.Instance.DynamicBalanceData.MegaBossRushInterval && heroUpgradeIsAvailable && Utils.MultiplyBigIntegerByFloat(MainManager.Instance.DynamicBalanceData.MonstersHealthList[monstersLevel - 1], monstersHealthKingdomMultiplier) > player.GetActualDamage(1, false) * 2L);
     }
 
     private void HandleDragonUpgradePredictorStateChanged(DragonUpgradePredictor predictor) {

@@ -57,7 +57,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
 				// The alchemy tutorial steps are tied to these three ingredient types, whatever
 				// potion is being brewed.
-				if (type == IngredientTypes.Hound)
+				if (type == IngredientTypes.Grass)
 				{
 					HideTutorial(TutorialGroups.Alchemy, TutorialTypes.AlchemyIngredient1);
 				}

@@ -9,6 +9,7 @@ using DG.Tweening;
 using System;
 using System.Linq;
 #if PURCHASE_APPODEAL_STATS
+using Prime31.Purchasing;
 #endif
 
 public partial class GameplayManager : MonoBehaviour, IGameplayManager

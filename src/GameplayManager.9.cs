@@ -141,7 +141,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 
         //Show minimonsters
 
-        LaunchMonsters(ObjectiveData.Types.KillMonstersToMakeMegaBossAppear, 0);
+        LaunchMonsters(ObjectiveData.Types.KillMonstersToMakeMegaBossAppear, 0, false);
         
         if (shortMegaRewardBoostState == 1) {
             shortMegaRewardBoostState = 2;

@@ -8,14 +8,15 @@ using Xunit;
 public class BootTests
 {
 	[Fact]
-	public void NewSaveBootsToTheBattleScene()
+	public void NewSaveBootsToTheDemoScene()
 	{
 		MainManager game = Boot.Game(true);
 
-		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+		// The shipped balance's demoMode is 1: a new player sees the demo, which sets demoShown at its end.
+		Assert.Equal(3, SceneManager.GetActiveScene().buildIndex);
 		Assert.False(string.IsNullOrEmpty(game.PlayerID));
 		Assert.Equal(game.PlayerID, game.SaveFile.playerID);
-		Assert.True(game.SaveFile.demoShown);
+		Assert.False(game.SaveFile.demoShown);
 	}
 
 	[Fact]

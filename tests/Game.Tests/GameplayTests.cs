@@ -24,6 +24,7 @@ public class GameplayTests
 	public void TravelSavesTheNewKingdomAndTheResetReloadsIt()
 	{
 		MainManager game = Boot.Game(true);
+		game.SaveFile.demoShown = true; // as the demo's end sets it, so the reload asks for the battle
 		string player = game.PlayerID;
 		int resets = 0;
 		game.OnReset += () => resets++;
@@ -54,6 +55,7 @@ public class GameplayTests
 	public void LanguageChangeGoesThroughTheLanguageSceneAndBackToTheBattle()
 	{
 		MainManager game = Boot.Game(true);
+		game.SaveFile.demoShown = true;
 		string player = game.PlayerID;
 		game.Save(true);
 		game.ResetGame(false, true, null);
