@@ -286,12 +286,13 @@ public class UIPotionSection : MonoBehaviour
 		potIngredientSpritesList.Add(sprite);
 		MainManager.Instance.Pool.GetArcSequence(sprite, new Vector3(slot.position.x, slot.position.y, z), true).OnComplete(() =>
 		{
-			sprite.transform.position = slot.position;
+			sprite.transform.position = new Vector3(slot.position.x, slot.position.y, z);
 		});
 		MainManager.Instance.GlobalSound.PlaySound(SoundManager.Sounds.IngredientCollect);
 	}
 
-	// Empties the pot; the ingredient icons fade out unless instant.
+	// Empties the pot; the ingredient icons fade out unless instant. The shelf is redrawn, as the
+	// ingredients that were in the pot are free again.
 	public void ResetRecipe(bool instant)
 	{
 		ingredientsInPotList.Clear();
@@ -314,6 +315,7 @@ public class UIPotionSection : MonoBehaviour
 			}
 		}
 		potIngredientSpritesList.Clear();
+		DispatchOnNeedToUpdateIngredientButtons();
 	}
 
 	// The pot's ingredients are used up; the potion rises from the pot top and the caller takes it
