@@ -27,13 +27,13 @@ public class UIMapSection : MonoBehaviour
 	[SerializeField] private Transform playerContainer;
 	[SerializeField] private tk2dSprite playerBodySprite;
 	[SerializeField] private tk2dSprite playerHelmetSprite;
+	[SerializeField] private tk2dSprite playerLeftHandSprite;
+	[SerializeField] private tk2dSprite playerRightHandSprite;
 	[SerializeField] private tk2dSprite playerSwordSprite;
 	[SerializeField] private ScrollWithText kingdomScroll;
 	[SerializeField] private GameObject introContainer;
 	[SerializeField] private tk2dTextMesh introText;
 	[SerializeField] private tk2dUIItem introTapButton;
-
-	private int initialLives;
 
 	public event Action<Constants.Gameplay.CurrencyTypes, BigInteger, DateTime> OnNeedToUpdateCurrency;
 	public event Action OnDisableCalled;
@@ -83,15 +83,18 @@ public class UIMapSection : MonoBehaviour
 	{
 		playerBodySprite.SetSprite(MainManager.Instance.PlayerBodyAtlas, armor.SpriteType + "_body");
 		playerHelmetSprite.SetSprite(MainManager.Instance.PlayerBodyAtlas, armor.SpriteType + "_head");
-		playerSwordSprite.SetSprite(MainManager.Instance.PlayerBodyAtlas, sword.SpriteType);
+		playerLeftHandSprite.SetSprite(MainManager.Instance.PlayerBodyAtlas, armor.SpriteType + "_left_hand");
+		playerRightHandSprite.SetSprite(MainManager.Instance.PlayerBodyAtlas, armor.SpriteType + "_right_hand");
+		playerSwordSprite.SetSprite(MainManager.Instance.GameplayAtlas, "sword_" + sword.SpriteType);
 	}
 
 	// One item a life of the kingdom's mega boss: the illusions first, the mega boss last. Lives are
 	// lost from the first item on, so the items before the remaining lives are struck off. The
-	// knight stands at the first foe still alive (at the mega boss once the lands are cleared).
+	// knight stands at the first foe still alive (at the mega boss once the lands are cleared). The
+	// markers go once the lands are cleared, as the call under the freeing flash says they are.
 	public void SetPlayerProgress(int bossLevel, int megaBossLevel, float megaBossInitialLives, float megaBossLives, bool kingdomLandsCleared, bool clearingKingdomLandsNow, int worldLevel, int skullsBonus)
 	{
-		initialLives = (int)megaBossInitialLives;
+		int initialLives = (int)megaBossInitialLives;
 		int lives = (int)megaBossLives;
 		for (int i = 0; i < megaBossItemsList.Count; i++)
 		{
@@ -99,7 +102,7 @@ public class UIMapSection : MonoBehaviour
 			megaBossItemsList[i].gameObject.SetActive(used);
 			if (used)
 			{
-				megaBossItemsList[i].SetData(megaBossLevel, i, initialLives - 1, i >= initialLives - lives, kingdomLandsCleared && !clearingKingdomLandsNow, worldLevel, skullsBonus);
+				megaBossItemsList[i].SetData(megaBossLevel, i, initialLives - 1, i >= initialLives - lives, kingdomLandsCleared, worldLevel, skullsBonus);
 			}
 		}
 		int playerIndex = Mathf.Clamp(initialLives - lives, 0, Mathf.Max(initialLives - 1, 0));
@@ -112,12 +115,12 @@ public class UIMapSection : MonoBehaviour
 		ressurrectionCrossButton.gameObject.SetActive(megaBossLevel <= MainManager.Instance.DynamicBalanceData.ResetAvailableAfterMegabosses && !kingdomLandsCleared);
 	}
 
-	// The armor shop opens once the first kingdom has been freed; the mark shows an armor waiting.
+	// The armor button always shows (its handler tells a locked armor shop from an open one); the
+	// mark shows an armor waiting once the first kingdom has been freed.
 	public void SetArmorAvailable(int worldLevel, int megaBossLevel, int megaBossLives, int armorIndexToUnlock)
 	{
 		int resetLevel = MainManager.Instance.DynamicBalanceData.ResetAvailableAfterMegabosses;
 		bool kingdomFreed = megaBossLevel > resetLevel || (megaBossLevel == resetLevel && megaBossLives <= 0);
-		armorButton.gameObject.SetActive(worldLevel > 1 || kingdomFreed);
 		armorExclamationSprite.gameObject.SetActive(kingdomFreed && armorIndexToUnlock != -1);
 	}
 
@@ -138,13 +141,15 @@ public class UIMapSection : MonoBehaviour
 
 	public MegaBossMapItem GetCurrentMegabossItem(int megaBossLevel)
 	{
-		return megaBossItemsList[Mathf.Clamp(initialLives - 1, 0, megaBossItemsList.Count - 1)];
+		return megaBossItemsList[Mathf.Clamp(Constants.Gameplay.GetInitialMegaBossLives(megaBossLevel) - 1, 0, megaBossItemsList.Count - 1)];
 	}
 
 	// The beaten foe's item bursts and its skulls go to the top bar (the listener reads the amount).
-	public void OnMegaBossKilledEffects(int megaBossLevel, int megaBossInitialLives, int beatenIndex, bool forceComplete)
+	// The foe is given by the lives it had, so its item is the initial lives less those, as in
+	// SetPlayerProgress.
+	public void OnMegaBossKilledEffects(int megaBossLevel, int megaBossInitialLives, int beatenLives, bool forceComplete)
 	{
-		MegaBossMapItem item = megaBossItemsList[Mathf.Clamp(beatenIndex, 0, megaBossItemsList.Count - 1)];
+		MegaBossMapItem item = megaBossItemsList[Mathf.Clamp(megaBossInitialLives - beatenLives, 0, megaBossItemsList.Count - 1)];
 		DateTime updateDate = DateTime.Now;
 		if (forceComplete)
 		{
@@ -159,29 +164,22 @@ public class UIMapSection : MonoBehaviour
 		MainManager.Instance.GlobalSound.PlaySound(SoundManager.Sounds.CoinCollect);
 	}
 
-	// The first-launch story: a few lines over the map, each one until the player taps (or 4 s).
-	// The number of lines shown is added to result.
+	// The first-launch story over the map, until the player taps (or 4 s). The caller's result list
+	// is left as it is.
 	public IEnumerator ShowIntroCoroutine(List<int> result)
 	{
 		introContainer.SetActive(true);
 		bool tapped = false;
 		Action onTap = () => tapped = true;
 		introTapButton.OnClick += onTap;
-		int shown = 0;
-		foreach (string line in new string[] { MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.ALongTimeAgo) })
+		introText.text = MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.ALongTimeAgo);
+		float timer = 0f;
+		while (!tapped && timer < 4f)
 		{
-			introText.text = line;
-			tapped = false;
-			float timer = 0f;
-			while (!tapped && timer < 4f)
-			{
-				timer += Time.unscaledDeltaTime;
-				yield return null;
-			}
-			shown++;
+			timer += Time.unscaledDeltaTime;
+			yield return null;
 		}
 		introTapButton.OnClick -= onTap;
-		result.Add(shown);
 	}
 
 	public void CleanUpIntro()

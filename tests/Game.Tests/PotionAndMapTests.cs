@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DG.Tweening;
 using UnityEngine;
 using Xunit;
 using static Constants.Gameplay;
@@ -48,5 +49,29 @@ public class PotionAndMapTests
 
 		section.ResetRecipe(false);
 		Assert.False(grassInPot);
+	}
+
+	// GameplayManager passes the lives the beaten foe had: with 5 lives the first illusion is item 0, not the mega boss.
+	[Fact]
+	public void BeatenLifeBurstsItsOwnMapItem()
+	{
+		Boot.Game(true);
+		UIMapSection map = new GameObject("MapSection").AddComponent<UIMapSection>();
+		SceneBuilder.Fill(map, 1);
+		List<MegaBossMapItem> items = SceneBuilder.Field<List<MegaBossMapItem>>(map, "megaBossItemsList");
+		int lives = GetInitialMegaBossLives(2);
+		for (int i = 0; i < lives; i++)
+		{
+			items.Add((MegaBossMapItem)SceneBuilder.Child(map, "item" + i, typeof(MegaBossMapItem), 1));
+		}
+		int skullUpdates = 0;
+		map.OnNeedToUpdateCurrency += (type, amount, date) => skullUpdates++;
+
+		map.OnMegaBossKilledEffects(2, lives, lives, false);
+		Assert.Equal(5, lives);
+		Assert.True(DOTween.IsTweening(items[0].transform));
+		Assert.False(DOTween.IsTweening(items[lives - 1].transform));
+		Boot.Step(0.1f, 10);
+		Assert.Equal(1, skullUpdates);
 	}
 }
