@@ -78,9 +78,10 @@ public class InAppPurchaseBestItems : MonoBehaviour
 		LayoutItems();
 	}
 
-	public void SetDataOnOpen(BigInteger goldenRainReward)
+	// The golden rain pays the mini coins reward times the golden dragon multiplier.
+	public void SetDataOnOpen(BigInteger miniCoinsReward)
 	{
-		goldenRainRewardText.text = MainManager.Instance.WrapBigInteger(goldenRainReward);
+		goldenRainRewardText.text = MainManager.Instance.WrapBigInteger(miniCoinsReward * MainManager.Instance.DynamicBalanceData.GoldenDragonRewardMultiplier);
 	}
 
 	public void SetVideoAdsAvailable(bool available)
