@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using ScottGarland;
 using UnityEngine;
 
@@ -27,14 +28,20 @@ public class InAppPurchaseBestItems : MonoBehaviour
 	[SerializeField] private tk2dTextMesh megaPackPriceText;
 	[SerializeField] private tk2dTextMesh megaPackContentText;
 	[SerializeField] private tk2dSprite megaPackFlare;
+	[SerializeField] private Transform megaPackDiscountContainer;
+	[SerializeField] private tk2dTextMesh megaPackDiscountText;
 	[SerializeField] private tk2dUIItem smallDamageMultiplierButton;
 	[SerializeField] private tk2dSprite smallDamageMultiplierButtonSprite;
 	[SerializeField] private tk2dTextMesh smallDamageMultiplierPriceText;
 	[SerializeField] private tk2dTextMesh smallDamageMultiplierDescriptionText;
+	[SerializeField] private Transform smallDamageMultiplierDiscountContainer;
+	[SerializeField] private tk2dTextMesh smallDamageMultiplierDiscountText;
 	[SerializeField] private tk2dUIItem largeDamageMultiplierButton;
 	[SerializeField] private tk2dSprite largeDamageMultiplierButtonSprite;
 	[SerializeField] private tk2dTextMesh largeDamageMultiplierPriceText;
 	[SerializeField] private tk2dTextMesh largeDamageMultiplierDescriptionText;
+	[SerializeField] private Transform largeDamageMultiplierDiscountContainer;
+	[SerializeField] private tk2dTextMesh largeDamageMultiplierDiscountText;
 	[SerializeField] private Transform lowerPoint;
 	[SerializeField] private float itemsSpacing;
 
@@ -62,7 +69,6 @@ public class InAppPurchaseBestItems : MonoBehaviour
 	private void DispatchOnSmallDamageMultiplierBuy() { if (OnSmallDamageMultiplierBuy != null) { OnSmallDamageMultiplierBuy(); } }
 	private void DispatchOnLargeDamageMultiplierBuy() { if (OnLargeDamageMultiplierBuy != null) { OnLargeDamageMultiplierBuy(); } }
 	private void DispatchOnSizeChanged() { if (OnSizeChanged != null) { OnSizeChanged(); } }
-
 	public void Init()
 	{
 		freeDiamondsButton.OnClick += DispatchOnFreeDiamondsBuy;
@@ -144,16 +150,17 @@ public class InAppPurchaseBestItems : MonoBehaviour
 		InAppPackPurchaseData pack = (InAppPackPurchaseData)MainManager.Instance.InAppsDictionary["com.branelio.tapknight.megapack"];
 		megaPackPriceText.text = pack.PriceString;
 		megaPackContentText.text = GetPackContentString(pack);
+		SetDiscount(pack.SpecialOffer, megaPackDiscountContainer, megaPackDiscountText);
 	}
 
 	public void SetDamageMultiplierSmallData()
 	{
-		SetDamageMultiplierData((InAppDamageMultiplierPurchaseData)MainManager.Instance.InAppsDictionary["com.branelio.tapknight.25x1h"], smallDamageMultiplierPriceText, smallDamageMultiplierDescriptionText);
+		SetDamageMultiplierData((InAppDamageMultiplierPurchaseData)MainManager.Instance.InAppsDictionary["com.branelio.tapknight.25x1h"], smallDamageMultiplierPriceText, smallDamageMultiplierDescriptionText, smallDamageMultiplierDiscountContainer, smallDamageMultiplierDiscountText);
 	}
 
 	public void SetDamageMultiplierLargeData()
 	{
-		SetDamageMultiplierData((InAppDamageMultiplierPurchaseData)MainManager.Instance.InAppsDictionary["com.branelio.tapknight.25x1w"], largeDamageMultiplierPriceText, largeDamageMultiplierDescriptionText);
+		SetDamageMultiplierData((InAppDamageMultiplierPurchaseData)MainManager.Instance.InAppsDictionary["com.branelio.tapknight.25x1w"], largeDamageMultiplierPriceText, largeDamageMultiplierDescriptionText, largeDamageMultiplierDiscountContainer, largeDamageMultiplierDiscountText);
 	}
 
 	// While a bought multiplier runs, both multiplier offers show its time left and cannot be bought.
@@ -202,18 +209,45 @@ public class InAppPurchaseBestItems : MonoBehaviour
 		largeDamageMultiplierPriceText.text = timeLeftString;
 	}
 
-	private void SetDamageMultiplierData(InAppDamageMultiplierPurchaseData data, tk2dTextMesh priceText, tk2dTextMesh descriptionText)
+	// A special offer shows as on the diamond rows: the offered value, then greyed the value without
+	// the offer, and the offer's time left.
+	private void SetDamageMultiplierData(InAppDamageMultiplierPurchaseData data, tk2dTextMesh priceText, tk2dTextMesh descriptionText, Transform discountContainer, tk2dTextMesh discountText)
 	{
 		descriptionText.text = MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.XTapDamage, data.Multiplier.ToString());
+		if (data.SpecialOffer != null)
+		{
+			descriptionText.text += "\n^CB9B2AAFF" + MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.XTapDamage, data.MultiplierWithoutOffer.ToString());
+		}
+		SetDiscount(data.SpecialOffer, discountContainer, discountText);
 		if (!iapDamageMultiplierActive)
 		{
 			priceText.text = data.PriceString;
 		}
 	}
 
+	// As the pack's reward window lists it: diamonds, coins, skulls, then each ingredient group's count;
+	// under a special offer, greyed below, the amounts without the offer (as on the diamond rows).
 	private string GetPackContentString(InAppPackPurchaseData pack)
 	{
-		return MainManager.Instance.WrapBigInteger(pack.Diamonds) + "\n" + MainManager.Instance.WrapBigInteger(pack.Skulls);
+		string content = MainManager.Instance.WrapBigInteger(pack.Diamonds) + "\n" + MainManager.Instance.WrapBigInteger(pack.Coins) + "\n" + MainManager.Instance.WrapBigInteger(pack.Skulls) + "\n";
+		foreach (KeyValuePair<Constants.Gameplay.IngredientGroups, int> p in pack.Ingredients)
+		{
+			content += "x" + p.Value.ToString() + " ";
+		}
+		if (pack.SpecialOffer != null)
+		{
+			content += "\n^CB9B2AAFF" + MainManager.Instance.WrapBigInteger(pack.DiamondsWithoutOffer) + "\n" + MainManager.Instance.WrapBigInteger(pack.CoinsWithoutOffer) + "\n" + MainManager.Instance.WrapBigInteger(pack.SkullsWithoutOffer);
+		}
+		return content;
+	}
+
+	private void SetDiscount(IAPSpecialOffer offer, Transform discountContainer, tk2dTextMesh discountText)
+	{
+		discountContainer.gameObject.SetActive(offer != null);
+		if (offer != null)
+		{
+			discountText.text = MainManager.Instance.GetTimerString(offer.FinishedAt.Subtract(DateTime.UtcNow));
+		}
 	}
 
 	private void UpdateRefillButton()
