@@ -68,7 +68,7 @@ public class ArtefactItem : MonoBehaviour
 			buyButton.enabled = false;
 			buyButtonSprite.SetSprite("btnUnavailable");
 			priceSprite.gameObject.SetActive(false);
-			priceText.text = MainManager.Instance.GlobalLocalization.GetStringEntry("Max");
+			priceText.text = MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.UpgMAXLVL);
 			priceText.transform.localPosition = new Vector3(0f, priceText.transform.localPosition.y, priceText.transform.localPosition.z);
 			return;
 		}
