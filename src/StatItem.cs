@@ -9,7 +9,6 @@ public class StatItem : MonoBehaviour
 {
 	[SerializeField] private Constants.Gameplay.StatTypes type;
 	[SerializeField] private BoxCollider boxCollider;
-	[SerializeField] private tk2dSprite iconSprite;
 	[SerializeField] private tk2dTextMesh nameText;
 	[SerializeField] private tk2dTextMesh valueText;
 	[SerializeField] private List<tk2dSprite> starSprites;
