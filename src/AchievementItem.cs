@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ public class AchievementItem : MonoBehaviour
 	[SerializeField] private tk2dUIItem getRewardButton;
 	[SerializeField] private tk2dSprite getRewardButtonSprite;
 	[SerializeField] private tk2dSprite rewardFlareSprite;
-	[SerializeField] private System.Collections.Generic.List<tk2dSprite> levelStarSprites;
+	[SerializeField] private List<tk2dSprite> levelStarSprites;
 
 	public event Action<Vector2, Constants.Gameplay.AchievementTypes> OnGetRewardButtonClicked;
 

@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 // A row of the active potions window: the potion's icon and name and the time it has left.
@@ -11,7 +12,7 @@ public class ActivePotionItem : MonoBehaviour
 	{
 		iconSprite.SetSprite(MainManager.Instance.UIAtlas, "potion_" + ((int)type).ToString("00"));
 		nameText.text = MainManager.Instance.PotionsDataDictionary[type].NameData.GetName();
-		System.TimeSpan timeLeft = System.TimeSpan.FromSeconds(Mathf.Max(secondsLeft, 0));
+		TimeSpan timeLeft = TimeSpan.FromSeconds(Mathf.Max(secondsLeft, 0));
 		timeLeftText.text = ((int)timeLeft.TotalMinutes).ToString("00") + ":" + timeLeft.Seconds.ToString("00");
 	}
 }
