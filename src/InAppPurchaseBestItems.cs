@@ -60,15 +60,78 @@ public class InAppPurchaseBestItems : MonoBehaviour
 	public event Action OnLargeDamageMultiplierBuy;
 	public event Action OnSizeChanged;
 
-	private void DispatchOnFreeDiamondsBuy() { if (OnFreeDiamondsBuy != null) { OnFreeDiamondsBuy(); } }
-	private void DispatchOnGoldenRainBuy() { if (OnGoldenRainBuy != null) { OnGoldenRainBuy(); } }
-	private void DispatchOnRefillCooldowns() { if (OnRefillCooldowns != null) { OnRefillCooldowns(); } }
-	private void DispatchOnPermanent3xBuy() { if (OnPermanent3xBuy != null) { OnPermanent3xBuy(); } }
-	private void DispatchOnStarterPackBuy() { if (OnStarterPackBuy != null) { OnStarterPackBuy(); } }
-	private void DispatchOnMegaPackBuy() { if (OnMegaPackBuy != null) { OnMegaPackBuy(); } }
-	private void DispatchOnSmallDamageMultiplierBuy() { if (OnSmallDamageMultiplierBuy != null) { OnSmallDamageMultiplierBuy(); } }
-	private void DispatchOnLargeDamageMultiplierBuy() { if (OnLargeDamageMultiplierBuy != null) { OnLargeDamageMultiplierBuy(); } }
-	private void DispatchOnSizeChanged() { if (OnSizeChanged != null) { OnSizeChanged(); } }
+	private void DispatchOnFreeDiamondsBuy()
+	{
+		if (OnFreeDiamondsBuy != null)
+		{
+			OnFreeDiamondsBuy();
+		}
+	}
+
+	private void DispatchOnGoldenRainBuy()
+	{
+		if (OnGoldenRainBuy != null)
+		{
+			OnGoldenRainBuy();
+		}
+	}
+
+	private void DispatchOnRefillCooldowns()
+	{
+		if (OnRefillCooldowns != null)
+		{
+			OnRefillCooldowns();
+		}
+	}
+
+	private void DispatchOnPermanent3xBuy()
+	{
+		if (OnPermanent3xBuy != null)
+		{
+			OnPermanent3xBuy();
+		}
+	}
+
+	private void DispatchOnStarterPackBuy()
+	{
+		if (OnStarterPackBuy != null)
+		{
+			OnStarterPackBuy();
+		}
+	}
+
+	private void DispatchOnMegaPackBuy()
+	{
+		if (OnMegaPackBuy != null)
+		{
+			OnMegaPackBuy();
+		}
+	}
+
+	private void DispatchOnSmallDamageMultiplierBuy()
+	{
+		if (OnSmallDamageMultiplierBuy != null)
+		{
+			OnSmallDamageMultiplierBuy();
+		}
+	}
+
+	private void DispatchOnLargeDamageMultiplierBuy()
+	{
+		if (OnLargeDamageMultiplierBuy != null)
+		{
+			OnLargeDamageMultiplierBuy();
+		}
+	}
+
+	private void DispatchOnSizeChanged()
+	{
+		if (OnSizeChanged != null)
+		{
+			OnSizeChanged();
+		}
+	}
+
 	public void Init()
 	{
 		freeDiamondsButton.OnClick += DispatchOnFreeDiamondsBuy;
