@@ -64,7 +64,7 @@ public class LocalizationManager
 		UpgNameTap, Upgrade, UpgradeNextWorld, VideoNotAvailable, Wait, WaitingForVideoResult, Watch, WatchAgain,
 		WatchShortVideoAndRefill, WatchShortVideoTitle, WatchShortVideoToRespin, WatchShortVideoToSpin, WatchVideoAndSpeedUpHorse,
 		WatchVideoAndSpeedUpHorseAgain, WheelStoppedFor24HoursLocalNotification, WhoArePlayingWithYou, XLeft,
-		XMoreDiamonds, XMultiplier, XPercentOff, XTapDamage, XToBoss, YesSure, YouAreReadyToReborn, YourAlly
+		XMoreDiamonds, XMultiplier, XPercentOff, XTapDamage, XToBoss, YesSure, YouAreReadyToReborn, YourAlly, Potions
 	}
 
 	// Indexes are 1-based: ring, boss and mega boss numbers.

@@ -72,7 +72,7 @@ public class UIPotionSection : MonoBehaviour
 			MainManager.Instance.GlobalCameraRect.xMax - closeButton.GetComponent<Collider>().bounds.extents.x - Constants.UI.UIScreenOffset,
 			MainManager.Instance.GlobalCameraRect.yMax - closeButton.GetComponent<Collider>().bounds.extents.y - Constants.UI.UIScreenOffset,
 			closeButton.transform.position.z);
-		titleScroll.SetText(MainManager.Instance.GlobalLocalization.GetStringEntry("Potions"));
+		titleScroll.SetText(MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.Potions));
 		diamondsPad.transform.position = new Vector3(
 			MainManager.Instance.GlobalCameraRect.xMin + diamondsPad.GetBounds().extents.x + Constants.UI.UIScreenOffset,
 			closeButton.transform.position.y,
