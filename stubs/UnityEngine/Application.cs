@@ -4,11 +4,11 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, LinuxPlayer = 13 }
 
 	public enum SystemLanguage { Chinese = 6, English = 10, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
 
-	public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
+	public enum ApplicationInstallMode { Unknown, Store }
 
 	public static class Application
 	{
@@ -29,8 +29,8 @@ namespace UnityEngine
 		}
 		public static int targetFrameRate { get; set; } = -1;
 
-		// No browser here: the address is recorded for the host and tests.
-		public static void OpenURL(string url) { FrameLoop.OpenedURLs.Add(url); }
-		public static void Quit() { FrameLoop.QuitRequested = true; }
+		// No browser here, and the host ends the program itself.
+		public static void OpenURL(string url) { }
+		public static void Quit() { }
 	}
 }

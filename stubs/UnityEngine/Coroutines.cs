@@ -36,7 +36,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0.9f; } }
 		public bool allowSceneActivation { get; set; } = true;
 	}
 
@@ -45,7 +44,6 @@ namespace UnityEngine
 	{
 		internal readonly MonoBehaviour owner;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal readonly IEnumerator Root;
 		internal bool finished, atEndOfFrame;
 		object waitFor;
 		int yieldFrame;
@@ -54,7 +52,6 @@ namespace UnityEngine
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
-			Root = routine;
 			stack.Push(routine);
 		}
 

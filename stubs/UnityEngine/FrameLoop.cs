@@ -17,10 +17,6 @@ namespace UnityEngine
 		// Exceptions thrown by messages and coroutines; as in Unity they are logged and the frame goes on.
 		public static readonly List<Exception> Errors = new List<Exception>();
 
-		// What Application.OpenURL and Application.Quit asked for.
-		public static readonly List<string> OpenedURLs = new List<string>();
-		public static bool QuitRequested;
-
 		// One frame: time, scene loads, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, destruction.
 		public static void Step(float deltaTime)
 		{
@@ -75,8 +71,6 @@ namespace UnityEngine
 			doomed.Clear();
 			timed.Clear();
 			Errors.Clear();
-			OpenedURLs.Clear();
-			QuitRequested = false;
 			Time.timeScale = 1f;
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.levelLoadTime = 0f;
 			Time.frameCount = 0;

@@ -1,7 +1,7 @@
 // UnityEngine immediate-mode GUI and TextAnchor: plain stand-in; nothing is drawn and no button is ever pressed.
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter, MiddleRight, LowerCenter }
 
 	public static class GUI
 	{

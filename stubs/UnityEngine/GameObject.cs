@@ -11,8 +11,6 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		readonly Transform ownTransform;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name, params Type[] components) : this(name, true)
 		{
 			FrameLoop.objects.Add(this);

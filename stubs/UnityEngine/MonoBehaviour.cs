@@ -73,14 +73,6 @@ namespace UnityEngine
 			if (routine != null) routine.finished = true;
 		}
 
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in FrameLoop.coroutines)
-			{
-				if (c.owner == this && c.Root == routine) c.finished = true;
-			}
-		}
-
 		public void StopAllCoroutines()
 		{
 			foreach (Coroutine c in FrameLoop.coroutines)

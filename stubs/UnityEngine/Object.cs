@@ -36,13 +36,6 @@ namespace UnityEngine
 			else FrameLoop.MarkDestroyed(obj, true);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			if (!obj) return;
-			FrameLoop.MarkDestroyed(obj, false);
-			FrameLoop.TearDown(obj);
-		}
-
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;

@@ -43,11 +43,9 @@ namespace UnityEngine
 		}
 	}
 
+	// Queries hit nothing, so a ray carries nothing.
 	public struct Ray
 	{
-		public Vector3 origin { get; set; }
-		public Vector3 direction { get; set; }
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction / direction.magnitude; }
 	}
 
 	public struct RaycastHit
@@ -102,8 +100,7 @@ namespace UnityEngine
 
 		public Ray ScreenPointToRay(Vector3 position)
 		{
-			Vector3 p = ScreenToWorldPoint(position);
-			return new Ray(new Vector3(p.x, p.y, transform.position.z), Vector3.forward);
+			return new Ray();
 		}
 	}
 }

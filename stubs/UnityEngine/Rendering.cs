@@ -19,13 +19,11 @@ namespace UnityEngine
 			if (source.floats != null) floats = new Dictionary<string, float>(source.floats);
 		}
 		public void SetFloat(string name, float value) { (floats ??= new Dictionary<string, float>())[name] = value; }
-		public float GetFloat(string name) { float v = 0f; floats?.TryGetValue(name, out v); return v; }
 	}
 
 	public class Renderer : Component
 	{
 		Material instance;
-		public bool enabled { get; set; } = true;
 		public Material sharedMaterial { get; set; }
 
 		// As in Unity, reading material gives this renderer its own copy of the shared material.
@@ -59,7 +57,7 @@ namespace UnityEngine
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 	}
 
-	public enum SpriteMeshType { FullRect, Tight }
+	public enum SpriteMeshType { FullRect }
 
 	public class Sprite : Object
 	{

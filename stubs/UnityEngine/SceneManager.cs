@@ -6,7 +6,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public int buildIndex { get; internal set; }
-		public string name { get { return "Scene" + buildIndex; } }
 
 		public GameObject[] GetRootGameObjects()
 		{

@@ -9,7 +9,6 @@ namespace UnityEngine
 		public WWW(string url) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers) { }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
-		public bool isDone { get { return true; } }
 		public string error { get { return "Cannot connect to destination host"; } }
 		public string text { get { return ""; } }
 		public Texture2D texture { get { return new Texture2D(8, 8); } }

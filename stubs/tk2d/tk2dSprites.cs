@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public abstract class tk2dBaseSprite : MonoBehaviour, tk2dRuntime.ISpriteCollectionForceBuild
+public abstract class tk2dBaseSprite : MonoBehaviour
 {
-	public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+	public enum Anchor { MiddleCenter, UpperCenter }
 
 	[SerializeField] private tk2dSpriteCollectionData collection;
 	[SerializeField] private int _spriteId;
@@ -71,15 +71,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour, tk2dRuntime.ISpriteCollect
 		float cx = anchor.EndsWith("Left") ? size.x / 2f : anchor.EndsWith("Right") ? -size.x / 2f : 0f;
 		float cy = anchor.StartsWith("Lower") ? size.y / 2f : anchor.StartsWith("Upper") ? -size.y / 2f : 0f;
 		return new Bounds(new Vector3(cx * scale.x, cy * scale.y, 0f), new Vector3(Mathf.Abs(size.x * scale.x), Mathf.Abs(size.y * scale.y), 0f));
-	}
-
-	public bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection)
-	{
-		return collection == spriteCollection;
-	}
-
-	public void ForceBuild()
-	{
 	}
 }
 

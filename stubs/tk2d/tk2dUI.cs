@@ -84,11 +84,6 @@ public class tk2dUIManager : MonoBehaviour
 	public bool areHoverEventsTracked = true;
 	// Unity's MonoBehaviour.useGUILayout, held here while the UnityEngine stand-in lacks it.
 	public bool useGUILayout = true;
-
-	private void Awake()
-	{
-		instance = this;
-	}
 }
 
 public class tk2dUIMask : MonoBehaviour
