@@ -60,7 +60,7 @@ namespace UnityEngine
 			}
 		}
 
-		// For tests: every object is destroyed without messages, and time and scene start over.
+		// For tests: every object is destroyed without messages, time and scene start over, and no purchase is marked.
 		public static void Reset()
 		{
 			foreach (GameObject go in objects) MarkDestroyed(go, false);
@@ -71,6 +71,7 @@ namespace UnityEngine
 			doomed.Clear();
 			timed.Clear();
 			Errors.Clear();
+			VoxelBusters.NativePlugins.Billing._purchasedIDs.Clear();
 			Time.timeScale = 1f;
 			Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.levelLoadTime = 0f;
 			Time.frameCount = 0;

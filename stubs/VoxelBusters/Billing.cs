@@ -41,7 +41,7 @@ namespace VoxelBusters.NativePlugins
 		public static event Action<BillingTransaction> DidFinishProductPurchaseEvent;
 		public static event Action<BillingTransaction[], string> DidFinishRestoringPurchasesEvent;
 
-		private static readonly List<string> _purchasedIDs = new List<string>();
+		internal static readonly List<string> _purchasedIDs = new List<string>();
 		private BillingProduct[] _storeProducts = new BillingProduct[0];
 
 		// Not a VoxelBusters member: the one way a product becomes bought, for tests only; nothing in the game calls it.
