@@ -1,4 +1,4 @@
-// UnityEngine.Debug and its logger: working replacement writing to the console while the logger is enabled.
+// UnityEngine.Debug and its logger: plain stand-in writing warnings and errors to the console while the logger is enabled.
 using System;
 
 namespace UnityEngine
