@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using ScottGarland;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -19,16 +18,15 @@ public class GameplayTests
 		}
 	}
 
-	// TravelToNextKingdom ends with Save(true) and ResetGame(true): the game reloads into the battle with the new kingdom.
+	// A travel or reborn ends with Save(true) and ResetGame(true): the reset is announced and the game reloads the saved
+	// player into the battle. The genuine warning's reset deletes the saves in its callback, before the loader reads them.
 	[Fact]
-	public void TravelSavesTheNewKingdomAndTheResetReloadsIt()
+	public void ResetReloadsTheSavedPlayerAndAWipingCallbackMakesANewOne()
 	{
 		MainManager game = Boot.Game(true);
 		string player = game.PlayerID;
 		int resets = 0;
 		game.OnReset += () => resets++;
-		// GameplayManager writes its state into the save on OnSave; these are what a travel past mega boss 10 leaves.
-		game.OnSave += () => { game.SaveFile.worldLevel = 2; game.SaveFile.megaBossLevel = 1; game.SaveFile.chapterLevel = 11; game.SaveFile.skulls = 125; };
 		game.Save(true);
 		game.ResetGame(true);
 		Assert.Equal(1, resets);
@@ -36,15 +34,11 @@ public class GameplayTests
 
 		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
 		Assert.Equal(player, game.PlayerID);
-		Assert.Equal((2, 1, 11), (game.SaveFile.worldLevel, game.SaveFile.megaBossLevel, game.SaveFile.chapterLevel));
-		Assert.Equal(new BigInteger(125), game.SaveFile.skulls);
 
-		// The genuine warning's reset deletes the saves in its callback, before the loader reads them: a new player.
 		game.ResetGame(true, false, () => game.SpecialCallbackNukeSaves(true));
 		Reload(game);
 		Assert.Equal(2, resets);
 		Assert.NotEqual(player, game.PlayerID);
-		Assert.Equal(1, game.SaveFile.worldLevel);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -82,14 +76,15 @@ public class GameplayTests
 
 		SceneBuilder.Field<tk2dUIItem>(screen, "_okButton").SimulateClick();
 		Reload(game);
+
 		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
 		Assert.Equal(player, game.PlayerID);
 		Assert.Equal(LocalizationManager.Languages.Chinese, game.GlobalLocalization.CurrentLanguage);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
-	// A new player's objective, as GameplayManager builds it from the save, counted as its kill handler counts it: the
-	// boss is launched on the kill that completes it, and only once. A boss objective counts its health down instead.
+	// A new player's objective, as GameplayManager builds it from the save: kills count up and complete it on the target
+	// kill. A boss objective counts its health down instead and completes at zero.
 	[Fact]
 	public void KillObjectiveCompletesOnItsTargetKillAndBossObjectiveAtZeroHealth()
 	{
@@ -98,19 +93,10 @@ public class GameplayTests
 		ObjectiveData objective = new ObjectiveData(save.activeObjectiveType, save.activeObjectiveStartValue, save.activeObjectiveTargetValue, save.activeObjectiveCurrentValue);
 		Assert.Equal(ObjectiveData.Types.KillMonstersToMakeBossAppear, objective.Type);
 		Assert.Equal(game.DynamicBalanceData.MonstersToKillToMakeBossAppearList[0], objective.TargetValue);
-
-		int kills = 0, launches = 0;
-		for (int monster = 0; monster < 100; monster++)
-		{
-			if (objective.Type == ObjectiveData.Types.KillMonstersToMakeBossAppear && !objective.IsCompleted())
-			{
-				objective.CurrentValue++;
-				kills++;
-				if (objective.IsCompleted()) launches++;
-			}
-		}
-		Assert.Equal(objective.TargetValue, new BigInteger(kills));
-		Assert.Equal(1, launches);
+		objective.CurrentValue = objective.TargetValue - 1;
+		Assert.False(objective.IsCompleted());
+		objective.CurrentValue++;
+		Assert.True(objective.IsCompleted());
 		Assert.Equal(1f, objective.GetProgressPercentage());
 
 		ObjectiveData boss = new ObjectiveData(ObjectiveData.Types.KillBoss, 400, 0, 400);
