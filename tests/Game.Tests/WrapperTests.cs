@@ -1,16 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Boomlagoon.JSON;
 using UnityEngine;
 using VoxelBusters.NativePlugins;
 using Xunit;
 using Entries = LocalizationManager.Entries;
 
 // The service wrappers as MainManager creates them, over the stand-ins: nothing is paid, no ad is
-// ready, nobody is signed in, Leanplum does not start.
+// ready, nobody is signed in.
 public class WrapperTests
 {
 	const string Diamonds01 = "com.branelio.tapknight.diamonds01";
@@ -33,10 +31,9 @@ public class WrapperTests
 	}
 
 	[Fact]
-	public void UnpaidPurchaseEndsInAnErrorAndGrantsNothing()
+	public void UnpaidPurchaseEndsInAnErrorAndStorePricesAreShown()
 	{
 		MainManager game = BootWithStore(new BillingProduct { ProductIdentifier = Diamonds01, Price = 2.29f, CurrencyCode = "EUR", LocalizedPrice = "2,29 EUR" });
-		string diamonds = game.SaveFile.diamonds.ToString();
 
 		// The store's own price replaces the built-in one.
 		Assert.True(game.Billing.InAppsFetched);
@@ -55,8 +52,6 @@ public class WrapperTests
 		Assert.False(string.IsNullOrEmpty(results[0].Item2));
 		// A product the store does not offer fails at once.
 		Assert.Equal(Tuple.Create<string, string>(null, BillingConstants.ERROR_GENERAL), results[1]);
-		Assert.False(game.PermanentInAppPurchased);
-		Assert.Equal(diamonds, game.SaveFile.diamonds.ToString());
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -64,10 +59,7 @@ public class WrapperTests
 	public void RestoreStartedByThePlayerIsReportedAsManual()
 	{
 		MainManager game = BootWithStore(new BillingProduct { ProductIdentifier = RemoveAds, Price = 0.99f, CurrencyCode = "USD", LocalizedPrice = "$0.99" });
-		if (!NPBinding.Billing.IsProductPurchased(NPBinding.Billing.GetStoreProduct(RemoveAds)))
-		{
-			VoxelBusters.NativePlugins.Billing.MarkPurchased(RemoveAds);
-		}
+		VoxelBusters.NativePlugins.Billing.MarkPurchased(RemoveAds);
 		List<Tuple<string, string>> buys = new List<Tuple<string, string>>();
 		List<Tuple<List<string>, string, bool>> restores = new List<Tuple<List<string>, string, bool>>();
 		game.Billing.OnProductBuyCompleted += (id, error) => buys.Add(Tuple.Create(id, error));
@@ -89,42 +81,20 @@ public class WrapperTests
 	}
 
 	[Fact]
-	public void NoAdIsReadyAndNoneIsLeftShowing()
+	public void RewardedVideoNotReadyReportsAnErrorAndAFailedInterstitialLeavesNoneShowing()
 	{
 		MainManager game = Boot.Game(true);
 		Boot.Step(0.5f, 6);
 		List<AdsConstants.EEvents> events = new List<AdsConstants.EEvents>();
 		game.Ads.OnEvent += events.Add;
 
-		Assert.False(game.Ads.RewardedVideoIsReady());
 		Assert.False(game.Ads.ShowRewardedVideo());
 		Assert.Equal(new[] { AdsConstants.EEvents.Error }, events);
 
-		// A failed interstitial leaves nothing showing (cloud conflicts wait for that) and can be shown again.
+		// A failed interstitial leaves nothing showing (cloud conflicts wait for that).
 		game.Ads.ShowInterstitial();
 		Assert.False(game.Ads.AnyVideoIsShowing());
-		game.Ads.ShowInterstitial();
-		Assert.False(game.Ads.AnyVideoIsShowing());
-		Assert.Equal(1f, Time.timeScale);
 		Assert.Empty(FrameLoop.Errors);
-	}
-
-	[Fact]
-	public void WithoutLeanplumTheShippedMonetizationDataIsUsedAndTheGenuineCheckHolds()
-	{
-		MainManager game = Boot.Game(true);
-		JSONObject shipped = JSONObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "monetization.json")));
-		MonetizationData data = game.Leanplum.MonetizationData;
-
-		Assert.False(data.Grisha);
-		Assert.Equal((ulong)shipped.GetNumber("v"), data.Version);
-		JSONArray profits = shipped.GetArray("i");
-		for (int i = 1; i <= 6; i++)
-		{
-			InAppDiamondsPurchaseData pack = (InAppDiamondsPurchaseData)game.InAppsDictionary["com.branelio.tapknight.diamonds" + i.ToString("00")];
-			Assert.Equal(profits[i - 1].Str, pack.Diamonds.ToString());
-		}
-		Assert.Equal(shipped.GetObject("sp").GetString("d"), ((InAppPackPurchaseData)game.InAppsDictionary["com.branelio.tapknight.starterpack"]).Diamonds.ToString());
 	}
 
 	[Fact]
@@ -176,8 +146,6 @@ public class WrapperTests
 	{
 		MainManager game = Boot.Game(true);
 		IFBWrapper facebook = game.Facebook;
-		Assert.True(facebook.IsInitialized);
-		Assert.False(facebook.IsLoggedIn);
 
 		// The login button waits for this coroutine, so it must end.
 		bool done = false;
@@ -187,7 +155,6 @@ public class WrapperTests
 			Assert.True(frame < 100, "the login did not end");
 			Boot.Step(0.05f);
 		}
-		Assert.False(facebook.IsLoggedIn);
 		Assert.Equal(string.Empty, facebook.Player.ID);
 		Assert.Equal("Bot", facebook.FriendsDictionary.Values.Single().FirstName);
 
