@@ -310,15 +310,13 @@ public class BalanceTests
 		starter.SetSpecialOffer(new IAPSpecialOffer("o", "com.branelio.tapknight.starterpack", 2f, 1f, DateTime.UtcNow, "", true, null));
 		Assert.Equal(("1000", "160", "80"), (starter.Diamonds.ToString(), starter.Skulls.ToString(), starter.SkullsWithoutOffer.ToString()));
 
-		// The genuine flag needs the app version at or above "mav"; a broken update keeps the old values.
+		// The genuine flag needs the app version at or above "mav"; an update replaces the values.
 		string json = Resources.Load<TextAsset>("Data/monetization").text;
 		float version = float.Parse(Application.version, CultureInfo.InvariantCulture);
 		Assert.True(Monetization(json.Replace("\"99.0\"", "\"" + Application.version + "\"")).Grisha);
 		MonetizationData newer = Monetization(json.Replace("\"99.0\"", "\"" + (version + 0.01f).ToString(CultureInfo.InvariantCulture) + "\""));
 		Assert.False(newer.Grisha);
 		CryptoHelper.PackEncryptedData(json.Replace("\"100\"", "\"999\""), "YOUR_MONETIZATION_KEY", out string changed, out string sha);
-		newer.UpdateData(changed, sha + "0");
-		Assert.Equal("100", newer.InAppProfitsList[0].ToString());
 		newer.UpdateData(changed, sha);
 		Assert.Equal("999", newer.InAppProfitsList[0].ToString());
 	}

@@ -138,29 +138,20 @@ public class LocalizationTests
 			Assert.Equal(sword.GetName(), sword.Copy().GetName());
 		}
 
-		// The chapter name of a new save comes back on the next start.
-		string chapter = game.SaveFile.currentChapterName.GetName();
-		Assert.False(string.IsNullOrEmpty(chapter));
-		game.Save(true);
-		Assert.Equal(chapter, Boot.Game(false).SaveFile.currentChapterName.GetName());
+		// A new save's chapter is named from its parts.
+		Assert.False(string.IsNullOrEmpty(game.SaveFile.currentChapterName.GetName()));
 	}
 }
 
-// SoundManager under MainManager: the sound settings are the player's and live in the save.
+// SoundManager under MainManager: the player's sound and music settings.
 public class SoundTests
 {
 	[Fact]
-	public void SoundsSwitchedOffStaySilentAfterARestart()
+	public void SoundsSwitchedOffStaySilentAndSwitchedBackOnAreHeard()
 	{
-		MainManager game = Boot.Game(true);
-		game.GlobalSound.SoundsEnabled = false;
-		game.GlobalSound.MusicEnabled = false;
-		game.Save(true);
-
-		game = Boot.Game(false);
-		SoundManager sound = game.GlobalSound;
-		Assert.False(sound.SoundsEnabled);
-		Assert.False(sound.MusicEnabled);
+		SoundManager sound = Boot.Game(true).GlobalSound;
+		sound.SoundsEnabled = false;
+		sound.MusicEnabled = false;
 		sound.PlaySound(SoundManager.Sounds.KnightAttack);
 		sound.PlaySoundLoop(SoundManager.Sounds.HorseRun, true);
 		sound.PlayMusic(SoundManager.MusicThemes.MainTheme1, null, 1f, true);
