@@ -27,7 +27,7 @@ public class BootTests
 		JSONObject save = SaveTests.StoredSave();
 		save["V#"] = "1.0";
 		save["MCd"] = 50;
-		SaveTests.Store(save);
+		Store(save);
 
 		game = Boot.Game(false);
 		Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
@@ -37,6 +37,14 @@ public class BootTests
 		Assert.Equal(Application.version, SaveTests.StoredSave().GetString("V#"));
 		// The save's migrations ran for the old version (1.21 keeps mini coins within 0..10).
 		Assert.Equal(10, game.SaveFile.miniCoins);
+	}
+
+	static void Store(JSONObject save)
+	{
+		CryptoHelper.PackEncryptedData(save.ToString(), SaveTests.SaveKey, out string data, out string sha);
+		PlayerPrefs.SetString("sda", data);
+		PlayerPrefs.SetString("sdb", sha);
+		PlayerPrefs.Save();
 	}
 
 	// The update event MainManager sends to Adjust (Leanplum drops events before it has started).

@@ -7,19 +7,11 @@ using static Constants.Gameplay;
 // The save as MainManager keeps it: SaveContainer <-> JSON, packed with CryptoHelper into PlayerPrefs "sda"/"sdb".
 public class SaveTests
 {
-	const string SaveKey = "SAVE_DATA_KEY_PLACEHOLDER";
+	internal const string SaveKey = "SAVE_DATA_KEY_PLACEHOLDER";
 
 	public static JSONObject StoredSave()
 	{
 		return JSONObject.Parse(CryptoHelper.ExtractEncryptedData(PlayerPrefs.GetString("sda"), PlayerPrefs.GetString("sdb"), SaveKey));
-	}
-
-	public static void Store(JSONObject save)
-	{
-		CryptoHelper.PackEncryptedData(save.ToString(), SaveKey, out string data, out string sha);
-		PlayerPrefs.SetString("sda", data);
-		PlayerPrefs.SetString("sdb", sha);
-		PlayerPrefs.Save();
 	}
 
 	[Fact]
