@@ -45,6 +45,12 @@ public abstract class tk2dBaseSprite : MonoBehaviour, tk2dRuntime.ISpriteCollect
 	{
 		collection = newCollection == null ? tk2dSpriteCollectionData.Blank : newCollection;
 		_spriteId = newSpriteId;
+		// As in tk2d, the sprite's renderer draws with the material of the sprite's definition.
+		Renderer spriteRenderer = GetComponent<Renderer>();
+		if (spriteRenderer != null)
+		{
+			spriteRenderer.sharedMaterial = CurrentSprite.material;
+		}
 		if (SpriteChanged != null)
 		{
 			SpriteChanged(this);

@@ -15,7 +15,7 @@ using Shot = Constants.OtherObjects.ProjectileTypes;
 
 // The battle's objects built as the battle scene holds them (the serialized fields set as Unity's loader does) and driven as
 // GameplayManager drives them: Init, then CustomUpdate each frame and InfrequentUpdate every 0.05 s.
-public class BattleTests
+public partial class BattleTests
 {
 	const float Frame = 1f / 30f;
 
