@@ -11,7 +11,6 @@ public class ProjectileController : MonoBehaviour
 {
     // Monsters and bosses stand at this height under the manager.
     private const float GROUND_Y = -3.56f;
-    private const float DRAGON_FIREBALL_SPEED = 10f;
 
     public event Action<ProjectileController, GameObject> OnEnemyContacted;
     public event Action<ProjectileController> OnDestroy;
@@ -26,6 +25,8 @@ public class ProjectileController : MonoBehaviour
     private float gravity;
     private float spin;
     private Vector2 dragonFireballTarget;
+    // Time left until an aimed dragon shot reaches its target; 0 for a shot that is not aimed.
+    private float flightTime;
     private bool rolling;
     private bool finished;
 
@@ -77,7 +78,7 @@ public class ProjectileController : MonoBehaviour
         sprite.SetSprite(MainManager.Instance.GameplayAtlas, "projectile" + newType);
     }
 
-    // A dragon fireball flies straight to the target point and looks like its dragon's.
+    // A dragon fireball is aimed at the target point and looks like its dragon's.
     public void SetDragonFireballData(Vector2 targetPosition, Constants.Gameplay.DragonHelperTypes caster)
     {
         dragonFireballTarget = targetPosition;
@@ -93,7 +94,8 @@ public class ProjectileController : MonoBehaviour
 
     // Launches the shot. index tells apart shots fired together: each further cannonball of a
     // volley flies farther, and an arrow from the bow (0) goes up while one from the camera's left
-    // edge (1) flies flat.
+    // edge (1) flies flat. A dragon's arrow (2) and fireball are aimed with
+    // DragonProjectileTrajectoryData, under the gravity it solves for.
     public void Init(IGameplayManager gameplayManager, PlayerController gameplayPlayer, int index)
     {
         manager = gameplayManager;
@@ -101,6 +103,7 @@ public class ProjectileController : MonoBehaviour
         velocity = Vector2.zero;
         gravity = 15f;
         spin = 0f;
+        flightTime = 0f;
         switch (Type)
         {
             case ProjectileTypes.PoisonDrop:
@@ -112,10 +115,19 @@ public class ProjectileController : MonoBehaviour
                 spin = -360f;
                 break;
             case ProjectileTypes.Arrow:
-                velocity = index == 0 ? new Vector2(9f, 9f) : new Vector2(12f, 3f);
-                break;
             case ProjectileTypes.ArmorArrow:
-                velocity = new Vector2(10f, 2f);
+                if (index == 2)
+                {
+                    // A dragon's arrow lands on the ground ahead, as far as a dragon's fireball
+                    // with no enemy to aim at: from 2 units ahead to the camera's right edge. Its
+                    // gravity is the arrows' 15, which the solver's arrow mode assumes too.
+                    dragonFireballTarget = new Vector2(UnityEngine.Random.Range(transform.position.x + 2f, MainManager.Instance.GlobalCameraRect.xMax), manager.transform.position.y + GROUND_Y);
+                    Aim(DragonProjectileTrajectoryData.CalculateBasedOnY(transform.position.x, transform.position.y, dragonFireballTarget.x, dragonFireballTarget.y, true));
+                }
+                else
+                {
+                    velocity = index == 0 ? new Vector2(9f, 9f) : new Vector2(12f, 3f);
+                }
                 break;
             case ProjectileTypes.GorinichDagger:
                 velocity = new Vector2(9f, 0f);
@@ -141,9 +153,18 @@ public class ProjectileController : MonoBehaviour
                 spin = -360f;
                 break;
             case ProjectileTypes.DragonFireball:
-                gravity = 0f;
+                gravity = 5f;
+                Aim(DragonProjectileTrajectoryData.CalculateBasedOnY(transform.position.x, transform.position.y, dragonFireballTarget.x, dragonFireballTarget.y, false));
                 break;
         }
+    }
+
+    // The solver's y(t) = y0 + v0y * t - 1/2 * gravity * t^2 meets the target at T; with no
+    // solution (T = 0) the shot flies on from the solver's speed under the same gravity.
+    private void Aim(DragonProjectileTrajectoryData trajectory)
+    {
+        velocity = trajectory.Velocity0;
+        flightTime = trajectory.T;
     }
 
     public void CustomUpdate()
@@ -155,18 +176,23 @@ public class ProjectileController : MonoBehaviour
 
         float deltaTime = Time.smoothDeltaTime;
         Vector2 position = transform.position;
-        if (Type == ProjectileTypes.DragonFireball)
+        velocity.y -= gravity * deltaTime;
+        position += velocity * deltaTime;
+        // Makes the step exact under constant gravity, so an aimed shot stays on its solved curve.
+        position.y += 0.5f * gravity * deltaTime * deltaTime;
+        if (rolling)
         {
-            position = Vector2.MoveTowards(position, dragonFireballTarget, DRAGON_FIREBALL_SPEED * deltaTime);
+            // On the ground it also moves back with the world as the player walks.
+            position.x -= player.Speed.x / 100f * deltaTime * 60f;
         }
-        else
+        bool targetReached = false;
+        if (flightTime > 0f)
         {
-            velocity.y -= gravity * deltaTime;
-            position += velocity * deltaTime;
-            if (rolling)
+            flightTime -= deltaTime;
+            if (flightTime <= 0f)
             {
-                // On the ground it also moves back with the world as the player walks.
-                position.x -= player.Speed.x / 100f * deltaTime * 60f;
+                position = dragonFireballTarget;
+                targetReached = true;
             }
         }
         transform.position = new Vector3(position.x, position.y, transform.position.z);
@@ -205,14 +231,11 @@ public class ProjectileController : MonoBehaviour
         }
 
         float groundY = manager.transform.position.y + GROUND_Y;
-        if (Type == ProjectileTypes.DragonFireball)
+        if (targetReached)
         {
-            if (position == dragonFireballTarget)
-            {
-                Finish();
-            }
+            Finish();
         }
-        else if (!rolling && velocity.y < 0f && position.y - GetBounds().extents.y <= groundY)
+        else if (Type != ProjectileTypes.DragonFireball && !rolling && velocity.y < 0f && position.y - GetBounds().extents.y <= groundY)
         {
             if (GetIfExplodes())
             {

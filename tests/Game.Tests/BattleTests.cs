@@ -617,16 +617,17 @@ public partial class BattleTests
 		Assert.Equal(landed, arrow.transform.position);
 		Assert.Equal(new[] { arrow }, ended);
 
-		// Taken again from the pool as a dragon's fireball: straight to its target, critical, its dragon's look.
+		// Taken again from the pool as a dragon's fireball: onto its target, critical, its dragon's look.
 		ended.Clear();
 		arrow.SetType(Shot.DragonFireball);
-		arrow.SetDragonFireballData(new Vector2(1f, 2f), Dragon.RedFire3);
+		arrow.transform.position = new Vector3(-3f, 0f, 0f);
+		arrow.SetDragonFireballData(new Vector2(1f, -2f), Dragon.RedFire3);
 		arrow.UpgradeToCritical();
 		arrow.Init(gameplay, null, 0);
 		Assert.Equal("projectileDragonFireballRedFire3", arrow.GetComponentInChildren<tk2dSprite>().CurrentSprite.name);
 		Assert.Equal(game.DynamicBalanceData.DragonCriticalDamageMultiplier, arrow.DamageMultiplier);
 		Run(() => ended.Count > 0, arrow.CustomUpdate);
-		Assert.Equal(new Vector2(1f, 2f), (Vector2)arrow.transform.position);
+		Assert.Equal(new Vector2(1f, -2f), (Vector2)arrow.transform.position);
 
 		ProjectileController ball = Projectile(Shot.Cannonball, new Vector3(game.GlobalCameraRect.xMax + 1f, 0f, 0f), gameplay);
 		watch(ball);

@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Dragon = Constants.Gameplay.DragonHelperTypes;
+using Shot = Constants.OtherObjects.ProjectileTypes;
 
-// Upgrade buys as GameplayManager.12 plays them, on the copies MainManager's pool hands out.
+// Upgrade buys and dragon shots as GameplayManager.12 and .19 play them, on the copies MainManager's pool hands out.
 public partial class BattleTests
 {
 	[Fact]
@@ -51,5 +53,41 @@ public partial class BattleTests
 		game.Pool.FinishUsingText(text);
 		Assert.Equal(Color.white, text.TextMeshComponent.color);
 		Assert.False(text.gameObject.activeSelf);
+	}
+
+	// A dragon's fireball flies the solver's curve (under the gravity the solver assumes) and ends on its target at the solver's T.
+	[Fact]
+	public void DragonShotsFlyTheTrajectorySolversPath()
+	{
+		MainManager game = Boot.Game(true);
+		Gameplay gameplay = new GameObject("Gameplay").AddComponent<Gameplay>();
+		var ended = new List<ProjectileController>();
+		ProjectileController fireball = Projectile(Shot.DragonFireball, new Vector3(-2f, -1.5f, 0f), gameplay);
+		fireball.SetDragonFireballData(new Vector2(2f, -3f), Dragon.YellowFat2);
+		fireball.Init(gameplay, null, 0);
+		fireball.OnDestroy += ended.Add;
+		DragonProjectileTrajectoryData solved = DragonProjectileTrajectoryData.CalculateBasedOnY(-2f, -1.5f, 2f, -3f, false);
+		float t = 0f;
+		Run(() => ended.Count > 0, () =>
+		{
+			fireball.CustomUpdate();
+			t += Frame;
+			if (ended.Count == 0)
+			{
+				Assert.Equal(-2f + solved.Velocity0.x * t, fireball.transform.position.x, 3);
+				Assert.Equal(-1.5f + solved.Velocity0.y * t - 2.5f * t * t, fireball.transform.position.y, 3);
+			}
+		});
+		Assert.InRange(t, solved.T, solved.T + Frame);
+		Assert.Equal(new Vector2(2f, -3f), (Vector2)fireball.transform.position);
+
+		// The brown armor dragon's arrow (index 2) goes up, then lands on the ground ahead within the camera.
+		ProjectileController arrow = Projectile(Shot.ArmorArrow, new Vector3(-2f, -1.5f, 0f), gameplay, 2);
+		arrow.OnDestroy += ended.Add;
+		float top = -1.5f;
+		Run(() => ended.Count > 1, () => { arrow.CustomUpdate(); top = Mathf.Max(top, arrow.transform.position.y); });
+		Assert.True(top > -1f);
+		Assert.InRange(arrow.transform.position.x, -0.5f, game.GlobalCameraRect.xMax);
+		Assert.Empty(FrameLoop.Errors);
 	}
 }
