@@ -10,6 +10,14 @@ public class AutoTapHelper : MonoBehaviour
 {
     public event PlayerController.OnAttackHandler OnAttack;
 
+    private void DispatchOnAttack(List<GameObject> monstersInAttackRangeList, BigInteger damage, bool critical)
+    {
+        if (OnAttack != null)
+        {
+            OnAttack(monstersInAttackRangeList, damage, critical, false);
+        }
+    }
+
     [SerializeField] private tk2dSprite weaponSprite;
 
     private List<GameObject> enemiesInAttackRangeList;
@@ -67,10 +75,7 @@ public class AutoTapHelper : MonoBehaviour
             damage *= player.GetCriticalHitMultiplier();
         }
 
-        if (OnAttack != null)
-        {
-            OnAttack(enemiesInAttackRangeList, damage, critical, false);
-        }
+        DispatchOnAttack(enemiesInAttackRangeList, damage, critical);
 
         MainManager.Instance.GlobalSound.PlaySound((critical && playCriticalHitSound) ? SoundManager.Sounds.CriticalHit : SoundManager.Sounds.KnightAttack);
     }

@@ -13,6 +13,14 @@ public class HittableByFire : MonoBehaviour
 
     public event Action<BigInteger> OnHit;
 
+    private void DispatchOnHit(BigInteger damage)
+    {
+        if (OnHit != null)
+        {
+            OnHit(damage);
+        }
+    }
+
     private IHittable owner;
     private EllipsoidParticleEmitter fireParticles;
     // ObjectA is the damage per second, ObjectB the time left.
@@ -74,9 +82,9 @@ public class HittableByFire : MonoBehaviour
                 damage += burn.ObjectA;
             }
             damage = Utils.MultiplyBigIntegerByFloat(damage, TICK_INTERVAL);
-            if (damage > 0 && OnHit != null)
+            if (damage > 0)
             {
-                OnHit(damage);
+                DispatchOnHit(damage);
             }
         }
 

@@ -15,6 +15,22 @@ public class ProjectileController : MonoBehaviour
     public event Action<ProjectileController, GameObject> OnEnemyContacted;
     public event Action<ProjectileController> OnDestroy;
 
+    private void DispatchOnEnemyContacted(GameObject enemy)
+    {
+        if (OnEnemyContacted != null)
+        {
+            OnEnemyContacted(this, enemy);
+        }
+    }
+
+    private void DispatchOnDestroy()
+    {
+        if (OnDestroy != null)
+        {
+            OnDestroy(this);
+        }
+    }
+
     private IGameplayManager manager;
     private PlayerController player;
     private tk2dSprite sprite;
@@ -218,10 +234,7 @@ public class ProjectileController : MonoBehaviour
                     Explode();
                     return;
                 }
-                if (OnEnemyContacted != null)
-                {
-                    OnEnemyContacted(this, enemy);
-                }
+                DispatchOnEnemyContacted(enemy);
                 if (Type != ProjectileTypes.GreyHurricane)
                 {
                     Finish();
@@ -281,20 +294,14 @@ public class ProjectileController : MonoBehaviour
 
     private void Explode()
     {
-        if (OnEnemyContacted != null)
-        {
-            OnEnemyContacted(this, gameObject);
-        }
+        DispatchOnEnemyContacted(gameObject);
         Finish();
     }
 
     private void Finish()
     {
         finished = true;
-        if (OnDestroy != null)
-        {
-            OnDestroy(this);
-        }
+        DispatchOnDestroy();
     }
 
     private void HandleLinkedInvisibleButtonOnDown(InvisibleButton target)
