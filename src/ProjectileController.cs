@@ -138,7 +138,7 @@ public class ProjectileController : MonoBehaviour
                     // with no enemy to aim at: from 2 units ahead to the camera's right edge. Its
                     // gravity is the arrows' 15, which the solver's arrow mode assumes too.
                     dragonFireballTarget = new Vector2(UnityEngine.Random.Range(transform.position.x + 2f, MainManager.Instance.GlobalCameraRect.xMax), manager.transform.position.y + GROUND_Y);
-                    Aim(DragonProjectileTrajectoryData.CalculateBasedOnY(transform.position.x, transform.position.y, dragonFireballTarget.x, dragonFireballTarget.y, true));
+                    Aim(true);
                 }
                 else
                 {
@@ -170,15 +170,16 @@ public class ProjectileController : MonoBehaviour
                 break;
             case ProjectileTypes.DragonFireball:
                 gravity = 5f;
-                Aim(DragonProjectileTrajectoryData.CalculateBasedOnY(transform.position.x, transform.position.y, dragonFireballTarget.x, dragonFireballTarget.y, false));
+                Aim(false);
                 break;
         }
     }
 
     // The solver's y(t) = y0 + v0y * t - 1/2 * gravity * t^2 meets the target at T; with no
     // solution (T = 0) the shot flies on from the solver's speed under the same gravity.
-    private void Aim(DragonProjectileTrajectoryData trajectory)
+    private void Aim(bool arrowMode)
     {
+        DragonProjectileTrajectoryData trajectory = DragonProjectileTrajectoryData.CalculateBasedOnY(transform.position.x, transform.position.y, dragonFireballTarget.x, dragonFireballTarget.y, arrowMode);
         velocity = trajectory.Velocity0;
         flightTime = trajectory.T;
     }
