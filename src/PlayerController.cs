@@ -109,7 +109,7 @@ public class PlayerController : MonoBehaviour
         
         autoAttackHelper.Init();
 
-        EquippedArmorData = new ArmorData(null, null, null, null, 0, 0);
+        EquippedArmorData = new ArmorData(null, null, null, new Dictionary<Constants.Gameplay.EquipmentAffectedPropertyTypes, BigInteger>(), 0, 0);
     }
 
     public void CustomUpdate(bool rageModeIsActive)

@@ -119,6 +119,20 @@ public partial class BattleTests
 		Assert.Empty(FrameLoop.Errors);
 	}
 
+	// The knight as the demo equips it: Init, a sword with no properties and the first ring, no armor.
+	[Fact]
+	public void KnightWithoutArmorGetsItsDamage()
+	{
+		MainManager game = Boot.Game(true);
+		PlayerController knight = new GameObject("Player").AddComponent<PlayerController>();
+		SceneBuilder.Fill(knight, 2);
+		knight.Init();
+		knight.SyncLevel(1);
+		knight.EquipNewItem(Constants.Gameplay.EquipmentTypes.Swords, new EquipmentData("SW_DEMO", "05", Constants.Gameplay.EquipmentTypes.Swords, new SwordsComplexNameData(true), Constants.Gameplay.CurrencyTypes.Coins, 0, new Dictionary<Constants.Gameplay.EquipmentAffectedPropertyTypes, BigInteger>()));
+		knight.EquipNewItem(Constants.Gameplay.EquipmentTypes.Rings, game.RingsDataDictionary["RN_1"]);
+		Assert.Equal(game.DynamicBalanceData.KnightDamageList[0], knight.GetActualDamage(1, true));
+	}
+
 	[Fact]
 	public void MonsterHealthFollowsBossLevelKingdomStrongnessAndTheDamagePotion()
 	{

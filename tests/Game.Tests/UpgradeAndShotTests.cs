@@ -55,6 +55,20 @@ public partial class BattleTests
 		Assert.False(text.gameObject.activeSelf);
 	}
 
+	// A dragon fireball's explosion bursts the particles of the pool's FireParticles copy, one copy a dragon.
+	[Fact]
+	public void DragonFireballExplosionBurstsTheFireParticlesCopy()
+	{
+		Boot.Game(true);
+		GameplayMiniPool miniPool = new GameObject("MiniPool").AddComponent<GameplayMiniPool>();
+		// Init would also fill the battle's pools from prefabs with a layout, which are not written here.
+		typeof(GameplayMiniPool).GetField("dragonFireballParticlesDictionary", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(miniPool, new Dictionary<Dragon, EllipsoidParticleEmitter>());
+		miniPool.CreateDragonFireballParticles(Dragon.YellowFat2, new Vector3(1f, 2f, 0f));
+		EllipsoidParticleEmitter particles = miniPool.GetComponentInChildren<EllipsoidParticleEmitter>();
+		Assert.Equal(new Vector3(1f, 2f, 0f), particles.transform.position);
+		Assert.True(particles.particleCount > 0 && !particles.emit);
+	}
+
 	// A dragon's fireball flies the solver's curve (under the gravity the solver assumes) and ends on its target at the solver's T.
 	[Fact]
 	public void DragonShotsFlyTheTrajectorySolversPath()
