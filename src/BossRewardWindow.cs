@@ -159,7 +159,7 @@ public class BossRewardWindow : UIWindowBase
 		}
 		particlesB.particles = ps;
 		particlesB.emit = false;
-		var sequence = DOTween.Sequence();
+		var sequence = DOTween.Sequence().SetUpdate(true);
 		sequence.Insert(0f, treasureSprite.transform.DOMoveY(MainManager.Instance.GlobalCameraRect.yMin - treasureSprite.GetBounds().extents.y - treasureSprite.GetBounds().center.y, 0.25f, false).SetEase(Ease.InQuad));
 		sequence.Insert(0f, DOTween.ToAlpha(() => backgroundSprite.color, (newColor) => backgroundSprite.color = newColor, 0f, 0.25f).SetEase(Ease.InQuad));
 		// Items shrink only after the chest has left. onComplete runs right away and does not wait
@@ -195,7 +195,7 @@ public class BossRewardWindow : UIWindowBase
 			float cur = -(activeItemsList.Count - 1)/2f + i;
 			activeItemsList[i].TargetPosition = new Vector3(globalPos.x + Mathf.Cos((90f - cur * (180f/activeItemsList.Count)) * Mathf.Deg2Rad) * 3f, globalPos.y + Mathf.Sin((90f - cur * (180f/activeItemsList.Count)) * Mathf.Deg2Rad) * 3f, activeItemsList[i].transform.position.z);
 		}
-		var sequence = DOTween.Sequence();
+		var sequence = DOTween.Sequence().SetUpdate(true);
 		sequence.Insert(0f, treasureSprite.transform.DOMoveY(MainManager.Instance.GlobalCameraRect.yMin * 0.5f, 1.25f, false).SetEase(Ease.InQuad));
 		sequence.Insert(0f, treasureSprite.transform.DOShakeScale(1.25f, new Vector3(0.1f, 0.1f, 0f), 30, 90f, false).SetEase(Ease.InExpo));
 		sequence.Insert(0f, treasureSprite.transform.DOShakeRotation(1.25f, Vector3.forward * 10f, 15, 90f, false).SetEase(Ease.InExpo));

@@ -56,6 +56,28 @@ public class OverlayQueueTests
 		Assert.Empty(FrameLoop.Errors);
 	}
 
+	// The first boss's chest, queued as GameplayManager queues it, opens under the stopped clock; OK hides it as its handler does.
+	[Fact]
+	public void BossRewardWindowOpensAndClosesWhileTimeIsStopped()
+	{
+		UITopGUIOverlay overlay = BuildOverlay();
+		BossRewardWindow window = overlay.BossRewardGetWindow;
+		tk2dUIItem ok = SceneBuilder.Field<tk2dUIItem>(window, "okButton");
+		window.OnGetBossReward += (unlockable, position) => window.HideOKButton(overlay.RemoveActiveParams);
+		window.SetData(Constants.Gameplay.UnlockableTypes.Spear);
+		overlay.EnqueueParamsNormal(new TopGuiOverlayQueueParamsWindow(window));
+		Boot.Step(0.1f, 20);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(ok.enabled);
+		Assert.Equal("chestOpen", SceneBuilder.Field<tk2dSprite>(window, "treasureSprite").CurrentSprite.name);
+
+		ok.SimulateClick();
+		Boot.Step(0.1f, 10);
+		Assert.False(window.gameObject.activeSelf);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(FrameLoop.Errors);
+	}
+
 	[Fact]
 	public void CriticalEntriesGoAheadOfQueuedOnesButNeverReplaceTheActiveOne()
 	{
