@@ -55,7 +55,7 @@ public partial class BattleTests
 		Assert.False(text.gameObject.activeSelf);
 	}
 
-	// A dragon fireball's explosion bursts the particles of the pool's FireParticles copy, one copy a dragon.
+	// A dragon fireball's explosion bursts the particles of the pool's FireParticles copy, where the dragon's shot landed.
 	[Fact]
 	public void DragonFireballExplosionBurstsTheFireParticlesCopy()
 	{
