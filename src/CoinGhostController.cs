@@ -152,6 +152,11 @@ public class CoinGhostController : MonoBehaviour
 							}
 						}
 						
+						if(potionsAvailableList.Count == 0)
+						{
+							break;
+						}
+						
 						Reward = new CoinGhostRewardPotion(potionsAvailableList[UnityEngine.Random.Range(0, potionsAvailableList.Count)].Type, coinGhostTransform.position);
 						
 						isCoinsReward = false;

@@ -270,6 +270,10 @@ public class BalanceTests
 		ghost.SetNewRandomReward(mini, true, 4, true, 3, active, true, true, ref offered);
 		CoinGhostRewardPotion potion = Assert.IsType<CoinGhostRewardPotion>(ghost.Reward);
 		Assert.Contains(potion.PotionType, game.PotionsDataList.Take(3).Skip(1).Select(p => p.Type));
+		// With only the bounce-back potion left inactive, the potion turn pays coins.
+		int bounceBack = game.PotionsDataList.FindIndex(p => p.Type == PotionTypes.BounceBackBossFor1Minute);
+		ghost.SetNewRandomReward(mini, true, 4, true, bounceBack + 1, game.PotionsDataList.Take(bounceBack).Select(p => p.Type).ToList(), true, true, ref offered);
+		Assert.Equal(CurrencyTypes.Coins, Assert.IsType<CoinGhostRewardCurrency>(ghost.Reward).CurrencyType);
 		ghost.SetNewRandomReward(mini, true, 5, true, 3, active, true, true, ref offered);
 		Assert.Equal(Constants.OtherObjects.CoinGhostRewardTypes.RefillCooldowns, ghost.Reward.Type);
 		// Without video ads the refill falls back to coins.
