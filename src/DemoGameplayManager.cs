@@ -2679,6 +2679,14 @@ public class DemoGameplayManager : MonoBehaviour, IGameplayManager
 			case UIMiniMessageWindow.Types.VariousWarnings:
 				gui.TopGUIOverlay.RemoveActiveParams();
 				break;
+			case UIMiniMessageWindow.Types.Quit:
+				gui.TopGUIOverlay.RemoveActiveParams();
+				quitConfirmIsShown = false;
+				if (accepted)
+				{
+					Application.Quit();
+				}
+				break;
 		}
 	}
 	
