@@ -574,15 +574,14 @@ public class DynamicPool : MonoBehaviour
         // Launch speed that reaches the peak: v = sqrt(2 g h); a 5 unit rise gives sqrt(200) ≈
         // 14.1.
         float ySpeed = Mathf.Sqrt(Mathf.Abs(midPosition.y - yPosition) * 2 * gravity);
-        // Measured from the peak; this assumes the target is between the start and the peak in
-        // height. A target farther below makes this negative and the square root NaN.
-        float fallDistance = Mathf.Abs(midPosition.y - yPosition) - Mathf.Abs(targetPosition.y - yPosition);
+        // Measured from the peak down to the target height.
+        float fallDistance = Mathf.Abs(midPosition.y - targetPosition.y);
         float fallTime = Mathf.Sqrt(2 * fallDistance / gravity);
         float raiseTime = ySpeed / gravity;
         float tweenTime = fallTime + raiseTime;
   
-        // Always moves in +x because of Abs; targets to the left are not reached.
-        float xSpeed = Mathf.Abs(targetPosition.x - xPosition) / tweenTime;
+        // Signed speed, so the object moves toward the target on either side.
+        float xSpeed = (targetPosition.x - xPosition) / tweenTime;
   
         //Move and rotate over time
         float timer = tweenTime;
