@@ -230,6 +230,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 				// This is the counter value for this step. The lambda captures it here because
 				// currencyAmount keeps growing in later iterations.
 				BigInteger currentCurrencyAmount = (currencyAmount * 1);
+				int stepIndex = i;
 				
 				if(i < steps - 1)
 				{
@@ -242,7 +243,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						// Each step's update is stamped a different number of ticks after the same
 						// base time. The final update uses steps ticks, so it is later than every
 						// step.
-						currencyStepCompleteCallback(currencyUpdateDate.AddTicks(i), currentCurrencyAmount);
+						currencyStepCompleteCallback(currencyUpdateDate.AddTicks(stepIndex), currentCurrencyAmount);
 					});
 					
 					if(!useUnscaledTime)
@@ -262,7 +263,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 						MainManager.Instance.Pool.FinishUsingSprite(dynamicSprite);
 						MainManager.Instance.Pool.FinishUsingText(dynamicText);
 						
-						currencyStepCompleteCallback(currencyUpdateDate.AddTicks(i), currentCurrencyAmount);
+						currencyStepCompleteCallback(currencyUpdateDate.AddTicks(stepIndex), currentCurrencyAmount);
 
 						// Only the last icon's landing ends the wait loop below.
 						waitForCompletion = false;
