@@ -39,7 +39,7 @@ public class MBPool<T> where T : MonoBehaviour
 
         // if hashset indicates active object inside objects list
         // then create a new object
-        if (_activeObjectsHashSet.Contains(_objectsList[_activeIndex]))
+        if (_objectsList.Count == 0 || _activeObjectsHashSet.Contains(_objectsList[_activeIndex]))
         {
             // Inserting at the cursor shifts the active object one slot forward, so the new
             // inactive object takes its place and the pool grows by one.
