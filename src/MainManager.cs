@@ -1868,10 +1868,10 @@ public class MainManager : MonoBehaviour
 
     public string GetCompactTimerString(TimeSpan span)
     {
-        // Hours round up; minutes and seconds are the span's own components.
+        // Hours round down; minutes and seconds are the span's own components.
         if (span.TotalHours > 1d)
         {
-            return GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.TimerCompactHoursMinutesSeconds, Math.Ceiling(span.TotalHours).ToString("0"), span.Minutes.ToString("0"), span.Seconds.ToString("0"));
+            return GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.TimerCompactHoursMinutesSeconds, Math.Floor(span.TotalHours).ToString("0"), span.Minutes.ToString("0"), span.Seconds.ToString("0"));
         }
         else if (span.TotalMinutes > 1d)
         {

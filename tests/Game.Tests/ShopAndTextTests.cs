@@ -30,5 +30,8 @@ public class ShopAndTextTests
 		overlay.SetData(TutorialTypes.TreasureChestExchange, textParams: new[] { "12", "3.4K" });
 		string text = SceneBuilder.Field<tk2dTextMesh>(overlay, "text").text;
 		Assert.True(text.IndexOf("12") >= 0 && text.IndexOf("12") < text.IndexOf("3.4K"), text);
+
+		// A compact timer counts whole hours beside the minutes and seconds.
+		Assert.Equal("1h 30m 0s", game.GetCompactTimerString(System.TimeSpan.FromMinutes(90)));
 	}
 }
