@@ -41,6 +41,7 @@ public class MapFriendItem : MonoBehaviour
 		if(_rewardData != null)
 		{
 			_rewardData.OnRewardUpdated -= HandleRewardDataOnRewardUpdated;
+			_rewardData = null;
 		}
 	}
 
