@@ -172,7 +172,7 @@ public class MegaBossMapItem : MonoBehaviour
           backgroundSprite.scale = new Vector3(1f, 1f, 1f);
           bossSprite.SetSprite(MainManager.Instance.UIAtlas, "rip");
           bossSprite.scale = new Vector3(1f, 1f, 1f);
-          bossNameScroll.gameObject.SetActive(false);
+          bossNameScroll.gameObject.SetActive(true);
           
           bossNameScroll.SetText(MainManager.Instance.GlobalLocalization.GetIndexedEntry(
             LocalizationManager.IndexedEntries.MegaBossXXXname, megaBossLevel)
