@@ -17,7 +17,7 @@ public class NativeUIFakeWrapper : MonoBehaviour, INativeUIWrapper
     private void Awake()
     {
         // Dimensions are taken once, so a later resolution change does not move the layout.
-        _currentScreenDimensions = new Vector2(Screen.currentResolution.width, Screen.currentResolution.height);
+        _currentScreenDimensions = new Vector2(Screen.width, Screen.height);
     }
 
     public void ShowNativeWindow(String title, String message, String[] buttons, Action<String> onClick)
