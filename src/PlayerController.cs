@@ -232,12 +232,12 @@ public class PlayerController : MonoBehaviour
             
             var randomValue = UnityEngine.Random.Range(0, 101);
             
-            // Pity rule: when the chance is 20 or lower, a critical is forced after 100 / chance
+            // Pity rule: when the chance is 1 to 20, a critical is forced after 100 / chance
             // misses in a row, e.g. chance 10 forces one after 10 plain hits. Range(0, 101) yields
             // 0..100, so a chance of 0 still crits on a roll of 0. Because of short-circuit
-            // evaluation, the division only runs when the chance is at most 20 and the roll
+            // evaluation, the division only runs when the chance is 1 to 20 and the roll
             // failed.
-            if(randomValue <= criticalHitChance || criticalHitChance <= 20 && hitsWithoutCriticalHit >= 100 / criticalHitChance)
+            if(randomValue <= criticalHitChance || criticalHitChance > 0 && criticalHitChance <= 20 && hitsWithoutCriticalHit >= 100 / criticalHitChance)
             {
                 critical = true;
                 damage *= GetCriticalHitMultiplier();
