@@ -70,6 +70,7 @@ public class UIGameplayBar : MonoBehaviour
         }
     }
     [SerializeField] private tk2dSprite dragonsButtonSprite;
+    private int dragonsButtonDefaultSpriteId = -1;
     [SerializeField] private tk2dSprite dragonsExclamation;
     [SerializeField] private CooldownBar dragonUnlockBar;
     
@@ -685,7 +686,18 @@ public class UIGameplayBar : MonoBehaviour
     
     public void SetDragonsIcon(bool atLeastOneUpgradeAvailable)
     {
-        this.dragonsButtonSprite.SetSprite("dragonsBtnNew");
+        if (this.dragonsButtonDefaultSpriteId < 0)
+        {
+            this.dragonsButtonDefaultSpriteId = this.dragonsButtonSprite.spriteId;
+        }
+        if (atLeastOneUpgradeAvailable)
+        {
+            this.dragonsButtonSprite.SetSprite("dragonsBtnNew");
+        }
+        else
+        {
+            this.dragonsButtonSprite.SetSprite(this.dragonsButtonDefaultSpriteId);
+        }
     }
 
     public void SetUpgradesIconEffects(bool monstersAreStronger)
