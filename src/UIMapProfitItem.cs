@@ -38,6 +38,7 @@ public class UIMapProfitItem : MonoBehaviour {
 				for (int i = 1; i < spritesList.Count; ++i) {
 					spritesList[i].gameObject.SetActive(false);
 				}
+				spritesList[0].gameObject.SetActive(true);
 				amountText.gameObject.SetActive(true);
 				amountText.text = MainManager.Instance.WrapBigInteger(amount);
 				spritesList[0].transform.localPosition = new Vector3(amountText.transform.localPosition.x - amountText.GetEstimatedMeshBoundsForString(amountText.text).extents.x - spritesList[0].GetBounds().extents.x, spritesList[0].transform.localPosition.y, spritesList[0].transform.localPosition.z);
