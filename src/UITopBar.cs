@@ -1167,7 +1167,7 @@ public class UITopBar : MonoBehaviour
     public void UnblockCooldownsRefillButtonAfterReload()
     {
         cooldownsRefillButtonIsBlocked = false;
-        SetCooldownsRefillButtonActive(CooldownsRefillButtonIsActive, cooldownsRefillOptionalTutorialIsActive);
+        SetCooldownsRefillButtonActive(CooldownsRefillButtonIsActive, cooldownsRefillOptionalTutorialIsActive, true);
     }
 
 
