@@ -287,7 +287,7 @@ public class UITopGUIOverlay : MonoBehaviour
 
     /// <summary>
     /// Drops only the leading run of matching entries from the front of the queue. A matching entry
-    /// behind a non-matching one stays queued, and the active entry is removed whatever its tag.
+    /// behind a non-matching one stays queued, and the active entry is removed only if its tag matches.
     /// </summary>
     public void RemoveParamsByTag(string tag)
     {
@@ -303,7 +303,10 @@ public class UITopGUIOverlay : MonoBehaviour
             _queue.RemoveAt(0);
         }
         
-        RemoveActiveParams();
+        if ((_activeParams != null) && (_activeParams.Tag != null) && (_activeParams.Tag.CompareTo(tag) == 0))
+        {
+            RemoveActiveParams();
+        }
     }
     
     #endregion
