@@ -81,7 +81,7 @@ public class AdsCustomWrapper : MonoBehaviour, IAdsWrapper
             {
                 case EStates.Null:
                     break;
-                // Entering Caching is the only thing that starts a fetch cycle.
+                // Entering Caching starts a fetch cycle; a fetch error while Caching restarts it.
                 case EStates.Caching:
                     StartCoroutine(CacheCoroutine());
                     break;
@@ -130,7 +130,15 @@ public class AdsCustomWrapper : MonoBehaviour, IAdsWrapper
 
     private void AdFetchError(string error)
     {
-        QueueState(EStates.Caching);
+        if(_state == EStates.Caching)
+        {
+            StopAllCoroutines();
+            StartCoroutine(CacheCoroutine());
+        }
+        else
+        {
+            QueueState(EStates.Caching);
+        }
     }
 
     /// <summary>

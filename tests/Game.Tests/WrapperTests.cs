@@ -94,6 +94,14 @@ public class WrapperTests
 		// A failed interstitial leaves nothing showing (cloud conflicts wait for that).
 		game.Ads.ShowInterstitial();
 		Assert.False(game.Ads.AnyVideoIsShowing());
+
+		// A fetch error while caching starts the next fetch a second later, so caching goes on.
+		int fetchErrors = 0;
+		Action<string> count = error => fetchErrors++;
+		AdinCubeUnitySDK.Scripts.Rewarded.AdinCubeRewardedEventManager.OnFetchError += count;
+		Boot.Step(0.5f, 8);
+		AdinCubeUnitySDK.Scripts.Rewarded.AdinCubeRewardedEventManager.OnFetchError -= count;
+		Assert.InRange(fetchErrors, 2, 4);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
