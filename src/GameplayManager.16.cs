@@ -365,6 +365,7 @@ public partial class GameplayManager
 
             preIncrementCurrencyAmount += stepIncrement;
             BigInteger currentCurrencyAmount = preIncrementCurrencyAmount * 1;
+            int stepIndex = i;
             if (i < steps - 1)
             {
                 targetSequence.OnComplete(delegate ()
@@ -373,10 +374,8 @@ public partial class GameplayManager
                     MainManager.Instance.Pool.FinishUsingSprite(dynamicSprite);
                     MainManager.Instance.Pool.FinishUsingText(dynamicText);
                     // Each step's timestamp is one tick later than the last. This gives each UI
-                    // update a distinct, increasing date for the same batch. The delegate captures
-                    // i, and C# for-loop variables are shared across iterations, so every callback
-                    // sees the value i has when it runs.
-                    OnCoinsChangedUpdateUI(currencyUpdateDate.AddTicks(i), currentCurrencyAmount);
+                    // update a distinct, increasing date for the same batch.
+                    OnCoinsChangedUpdateUI(currencyUpdateDate.AddTicks(stepIndex), currentCurrencyAmount);
                 });
                 yield return new WaitForSeconds(0.05f);
             }
@@ -387,7 +386,7 @@ public partial class GameplayManager
                     MainManager.Instance.Pool.FinishUsingParticles(dynamicParticles);
                     MainManager.Instance.Pool.FinishUsingSprite(dynamicSprite);
                     MainManager.Instance.Pool.FinishUsingText(dynamicText);
-                    OnCoinsChangedUpdateUI(currencyUpdateDate.AddTicks(i), currentCurrencyAmount);
+                    OnCoinsChangedUpdateUI(currencyUpdateDate.AddTicks(stepIndex), currentCurrencyAmount);
                     // Only the last coin's tween releases the wait loop below. If the top bar is
                     // disabled partway through, the loop breaks before that tween exists, so
                     // waitForCompletion is cleared there instead.
