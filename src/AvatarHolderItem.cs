@@ -35,6 +35,7 @@ public class AvatarHolderItem : MonoBehaviour {
 	public void CleanUp(){
 		if (_user != null) {
 			_user.OnAvatarTextureChanged -= UpdateTexture;
+			_user = null;
 		}
 	}
 
