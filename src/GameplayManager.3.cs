@@ -768,7 +768,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             }
         }
 
-        int isBossOrMonster = 0;
+        int environmentType = 0;
 
         if (activeObjective.Type == ObjectiveData.Types.KillBoss ||
             activeObjective.Type == ObjectiveData.Types.KillMonstersToMakeBossAppear)
@@ -776,20 +776,20 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             if (actualMegabossLevel <= 1)
             {
                 // Environment index cycles 1..5 in the first kingdom and 1..6 after; e.g.
-                // environmentLevel 7 gives 2 and 2 respectively. It stays 0 outside the boss
+                // environmentLevel 7 gives 2 and 6 respectively. It stays 0 outside the boss
                 // objectives.
-                isBossOrMonster = ((environmentLevel - 1) % 5) + 1;
+                environmentType = ((environmentLevel - 1) % 5) + 1;
             }
             else
             {
-                isBossOrMonster = (((environmentLevel - 1) + 6 - 1) % 6) + 1;
+                environmentType = (((environmentLevel - 1) + 6 - 1) % 6) + 1;
             }
         }
 
         var monster = miniPool.GetMonsterFromPool();
 
         monster.transform.parent = transform;
-        monster.Init(xPosition, monsterZCounter, player, monsterType, monstersLevel, isBossOrMonster,
+        monster.Init(xPosition, monsterZCounter, player, monsterType, monstersLevel, environmentType,
             potionTimeoutsDictionary.ContainsKey(Constants.Gameplay.PotionTypes.EnemiesSpawnDamagedFor5Minutes),
             monsterHealthMultiplier, monstersHealthKingdomMultiplier, bossLevel, hardenOverTimeBossCounter);
 
