@@ -5,7 +5,7 @@ using Xunit;
 using Dragon = Constants.Gameplay.DragonHelperTypes;
 using Shot = Constants.OtherObjects.ProjectileTypes;
 
-// Upgrade buys and dragon shots as GameplayManager.12 and .19 play them, on the copies MainManager's pool hands out.
+// Upgrade buys and dragon shots as GameplayManager.UpgradeBuysAndEquipmentBar and .DragonShots play them, on the copies MainManager's pool hands out.
 public partial class BattleTests
 {
 	[Fact]
