@@ -13,11 +13,11 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             // The cast binds before the multiplication, so whole days are counted first. With 10.7
             // days and an increment of 2, this gives 10 * 2 = 20. A clock set before
             // FirstLaunchDate gives 0, and the day count stops growing after 365.
-            int CURRENTLY_ACCUMULATED_CHESTS = (int) Utils.Clamp(DateTime.UtcNow.Subtract(MainManager.Instance.FirstLaunchDate).TotalDays, 0, 365)*MainManager.Instance.DynamicBalanceData.MaxChestsDailyIncrement;
+            int maxTreasuresBasedOnDateIncrement = (int) Utils.Clamp(DateTime.UtcNow.Subtract(MainManager.Instance.FirstLaunchDate).TotalDays, 0, 365)*MainManager.Instance.DynamicBalanceData.MaxChestsDailyIncrement;
             // The chest cap is recomputed on every resume so that the daily growth above raises it
             // over time. It also needs artefactLevelsDictionary to hold an IncreaseMaxTreasures
             // entry, or the indexer throws.
-            maxTreasures = MainManager.Instance.DynamicBalanceData.TreasuresDefaultMax + CURRENTLY_ACCUMULATED_CHESTS + Constants.Gameplay.GetMaxTreasuresBonus(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.IncreaseMaxTreasures]);
+            maxTreasures = MainManager.Instance.DynamicBalanceData.TreasuresDefaultMax + maxTreasuresBasedOnDateIncrement + Constants.Gameplay.GetMaxTreasuresBonus(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.IncreaseMaxTreasures]);
 
             // Refreshes the chest display with the new cap before any chests are granted.
             OnTreasuresChangedUpdateUI(DateTime.Now, int.MinValue);
@@ -33,40 +33,40 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             {
                 // The time away is measured from the last grant, not from the pause, so progress
                 // on an unfinished interval carries over.
-                double TREASURE_INCOME_SECONDS_SINCE_LAST_INCOME = DateTime.UtcNow.Subtract(lastTreasureIncomeDate).TotalSeconds;
+                double secondsSinceLastTreasureIncome = DateTime.UtcNow.Subtract(lastTreasureIncomeDate).TotalSeconds;
                 // A MirrorHorse level above 0 halves the interval. With a 600 s interval and the
                 // artefact, 1000 s away gives floor(1000 / 300) = 3 chests, capped at the free
                 // room maxTreasures - treasures.
-                int CURRENTLY_ACCUMULATED_TREASURES = (int) Utils.Clamp(Math.Floor(TREASURE_INCOME_SECONDS_SINCE_LAST_INCOME/(MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval/(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0 ? 2 : 1))), 0, maxTreasures-treasures);
+                int treasuresAmount = (int) Utils.Clamp(Math.Floor(secondsSinceLastTreasureIncome/(MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval/(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0 ? 2 : 1))), 0, maxTreasures-treasures);
 
                 if(horseSpeedUpIsActive)
                 {
                     // Works out when the speed-up started by subtracting its duration from its
                     // expiry. While the speed-up is active, horseSpeedUpIndex must be 1 or more,
                     // because it is used 1-based here.
-                    DateTime LAST_WATCHING_AD_DATE = horseSpeedUpExpireDate.Subtract(TimeSpan.FromMinutes(MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]));
+                    DateTime horseSpeedUpStartDate = horseSpeedUpExpireDate.Subtract(TimeSpan.FromMinutes(MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]));
 
                     // The part of the boost that had already passed before the last grant, clamped
                     // to 0..duration in seconds.
-                    double TIME_OF_FAST_FARM = Utils.Clamp(lastTreasureIncomeDate.Subtract(LAST_WATCHING_AD_DATE).TotalSeconds, 0, MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]*60);
+                    double secondsWithHorseBeingSpeededUp = Utils.Clamp(lastTreasureIncomeDate.Subtract(horseSpeedUpStartDate).TotalSeconds, 0, MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]*60);
                     // The boost time left after the last grant, capped at the time away. With a 30
                     // min boost (1800 s) that started 600 s before the last grant and 900 s away,
                     // this is min(1200, 900) = 900.
-                    double TIME_OF_SLOW_FARM = Utils.Clamp((MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]*60)-TIME_OF_FAST_FARM, 0, TREASURE_INCOME_SECONDS_SINCE_LAST_INCOME);
+                    double remainingSecondsWithHorseBeingSpeededUp = Utils.Clamp((MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex-1]*60)-secondsWithHorseBeingSpeededUp, 0, secondsSinceLastTreasureIncome);
 
                     // Boosted seconds are counted a second time at the normal rate, so during the
                     // boost chests come in twice as fast. Continuing the example with a 300 s
                     // interval, 900 / 300 = 3 extra chests.
-                    int TREASURES_FASTFARM_ASPECT = (int) Utils.Clamp(Math.Floor(TIME_OF_SLOW_FARM/(MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval/(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0 ? 2 : 1))), 0, maxTreasures-treasures);
+                    int treasuresAmountInRemainingSpeedUp = (int) Utils.Clamp(Math.Floor(remainingSecondsWithHorseBeingSpeededUp/(MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval/(artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0 ? 2 : 1))), 0, maxTreasures-treasures);
 
                     // The base and boosted counts are each capped, but their sum can still go past
                     // the free room, so it is clamped again.
-                    CURRENTLY_ACCUMULATED_TREASURES = Mathf.Clamp(CURRENTLY_ACCUMULATED_TREASURES + TREASURES_FASTFARM_ASPECT, 0, maxTreasures-treasures);
+                    treasuresAmount = Mathf.Clamp(treasuresAmount + treasuresAmountInRemainingSpeedUp, 0, maxTreasures-treasures);
                 }
               	
-	            if (CURRENTLY_ACCUMULATED_TREASURES > 0)
+	            if (treasuresAmount > 0)
 	            {
-	                treasures += CURRENTLY_ACCUMULATED_TREASURES;
+	                treasures += treasuresAmount;
 
 	                // The "amount" field is sent with the new chest total after the grant.
 	                MainManager.Instance.Leanplum.Track("chestEarn",new Dictionary<string, object> {{"source", "ResumeApp"},{"amount",treasures},{"playerLevel", upgradeLevelsDictionary[Constants.Gameplay.UpgradeTypes.Hero]}});
@@ -81,7 +81,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                     // from the new grant time.
                     treasureHorse.Reset();
 
-                    IncrementAchievement(Constants.Gameplay.AchievementTypes.CollectXTreasures, CURRENTLY_ACCUMULATED_TREASURES);
+                    IncrementAchievement(Constants.Gameplay.AchievementTypes.CollectXTreasures, treasuresAmount);
                     
                     ShowTutorialGroup(Constants.Gameplay.TutorialGroups.TreasureChest);
                 }
@@ -119,9 +119,9 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
             
             if(timeRouletteUnlocked)
             {
-                RouletteRewardMultiplierData ACTIVE_MULTIPLIER_REWARD = GetActiveRouletteMultiplierReward();
+                RouletteRewardMultiplierData activeMultiplierReward = GetActiveRouletteMultiplierReward();
                 
-                if(ACTIVE_MULTIPLIER_REWARD != null)
+                if(activeMultiplierReward != null)
                 {
                     // Once the multiplier has expired, the reward type is cleared and the total
                     // multiplier is recomputed.
@@ -144,15 +144,15 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                 // section is queued and still in its initial state.
                 if(timeRouletteFirstRewardTaken && gui.GetIfSectionIsInQueue(Constants.UI.SectionTypes.Roulette) && gui.RouletteSection.IsInInitialState())
                 {
-                    RouletteRewardMultiplierData REWARD = (RouletteRewardMultiplierData) MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[0];
+                    RouletteRewardMultiplierData firstReturnReward = (RouletteRewardMultiplierData) MainManager.Instance.DynamicBalanceData.ReturnRouletteRewards[0];
                     
                     // Works out when the first return reward started from its expiry and the
                     // Duration of ReturnRouletteRewards[0].
-                    DateTime LAST_WATCHING_AD_DATE = timeRouletteEnemyRewardMultiplierExpireDate.Subtract(TimeSpan.FromMinutes(REWARD.Duration));
+                    DateTime returnRewardStartDate = timeRouletteEnemyRewardMultiplierExpireDate.Subtract(TimeSpan.FromMinutes(firstReturnReward.Duration));
                         
                     // Once a full day has passed since then, the section is taken straight through
                     // its watch-and-success steps, in that order.
-                    if(DateTime.UtcNow.Subtract(LAST_WATCHING_AD_DATE).TotalDays >= 1)
+                    if(DateTime.UtcNow.Subtract(returnRewardStartDate).TotalDays >= 1)
                     {
                         gui.RouletteSection.PrepareToWatchVideo();
                         gui.RouletteSection.VideoWatchedSuccessfully();

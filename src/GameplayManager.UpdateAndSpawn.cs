@@ -80,13 +80,13 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
         if (horseUnlocked)
         {
-            var d = System.DateTime.UtcNow.Subtract(lastTreasureIncomeDate).TotalSeconds;
+            var secondsSinceLastTreasureIncome = System.DateTime.UtcNow.Subtract(lastTreasureIncomeDate).TotalSeconds;
             // Offline chests earned at the normal rate: elapsed seconds divided by the income
             // interval, halved when MirrorHorse is owned, floored and capped by the free room
             // (maxTreasures - treasures). E.g. 3600 s with a 600 s interval and MirrorHorse gives
             // 3600 / 300 = 12 chests if room allows.
-            int h = (int) Utils.Clamp(
-                System.Math.Floor(d / (MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval /
+            int treasuresAmount = (int) Utils.Clamp(
+                System.Math.Floor(secondsSinceLastTreasureIncome / (MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval /
                                        (artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0
                                            ? 2f
                                            : 1f))), 0, (maxTreasures - treasures));
@@ -95,33 +95,33 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                 // Start of the speed-up window: expiry date minus the duration picked by
                 // horseSpeedUpIndex; the index is 1-based here, so it must be at least 1 while
                 // horseSpeedUpIsActive is true.
-                var i = horseSpeedUpExpireDate.Subtract(
+                var horseSpeedUpStartDate = horseSpeedUpExpireDate.Subtract(
                     System.TimeSpan.FromMinutes(
                         MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex - 1]));
                 // Seconds of the speed-up window already used before the last chest was granted,
                 // clamped to the window length (minutes * 60).
-                var j = Utils.Clamp(lastTreasureIncomeDate.Subtract(i).TotalSeconds, 0,
+                var secondsWithHorseBeingSpeededUp = Utils.Clamp(lastTreasureIncomeDate.Subtract(horseSpeedUpStartDate).TotalSeconds, 0,
                     MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex - 1] * 60);
                 // Remaining speed-up seconds that overlap the offline span, never more than the
-                // elapsed time d.
-                var l = Utils.Clamp(
-                    MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex - 1] * 60 - j,
-                    0, d);
+                // elapsed time.
+                var remainingSecondsWithHorseBeingSpeededUp = Utils.Clamp(
+                    MainManager.Instance.DynamicBalanceData.HorseAccelerationDurations[horseSpeedUpIndex - 1] * 60 - secondsWithHorseBeingSpeededUp,
+                    0, secondsSinceLastTreasureIncome);
                 // Extra chests for the overlapping speed-up seconds, computed at the same rate as
                 // above and added on top, so the effective rate doubles during the window.
-                int m = (int) Utils.Clamp(
-                    System.Math.Floor(l / (MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval /
+                int treasuresAmountInRemainingSpeedUp = (int) Utils.Clamp(
+                    System.Math.Floor(remainingSecondsWithHorseBeingSpeededUp / (MainManager.Instance.DynamicBalanceData.TreasureIncomeInterval /
                                            (artefactLevelsDictionary[Constants.Gameplay.ArtefactTypes.MirrorHorse] > 0
                                                ? 2f
                                                : 1f))), 0, (maxTreasures - treasures));
                 // Both parts were capped separately, so the sum is capped again to keep treasures
                 // from going past maxTreasures.
-                h = Mathf.Clamp(h + m, 0, maxTreasures - treasures);
+                treasuresAmount = Mathf.Clamp(treasuresAmount + treasuresAmountInRemainingSpeedUp, 0, maxTreasures - treasures);
             }
 
-            if (h > 0)
+            if (treasuresAmount > 0)
             {
-                treasures += h;
+                treasures += treasuresAmount;
                 MainManager.Instance.Leanplum.Track("chestEarn",
                     new Dictionary<string, object>
                     {
@@ -134,7 +134,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
                 OnTreasuresChangedUpdateUI(System.DateTime.Now);
                 treasureHorse.Reset();
-                IncrementAchievement(Constants.Gameplay.AchievementTypes.CollectXTreasures, h);
+                IncrementAchievement(Constants.Gameplay.AchievementTypes.CollectXTreasures, treasuresAmount);
             }
 
             // Speed-up is cleared after any chest payout so its window still counts toward the
