@@ -289,20 +289,20 @@ public class MonsterController : MonoBehaviour, IHittable, IGameEntity
     
     public void CustomUpdate()
     {
-        // Speed is doubled while the player's State has the integer value 0. It is negated so a
-        // positive balance value walks the monster left.
-        var finalSpeed = -MainManager.Instance.DynamicBalanceData.MonsterSpeed * ((int)_player.State == 0 ? 2 : 1);
+        // Speed is doubled while the player is idle. It is negated so a positive balance value
+        // walks the monster left.
+        var finalSpeed = -MainManager.Instance.DynamicBalanceData.MonsterSpeed * (_player.State == PlayerController.States.Idle ? 2 : 1);
         
         if (ActiveMonsterToTheLeft == null)
         {
             var distanceToPlayer = GetDistanceToPlayer();
-            var compareDistanceToPlayer = Utils.CompareFloatApprox(distanceToPlayer, 0.7f, 0.001f);
+            var compareDistanceToPlayer = Utils.CompareFloatApprox(distanceToPlayer, PlayerController.MONSTER_APPROACH_DISTANCE, 0.001f);
             if (compareDistanceToPlayer > 0)
             {
                 // Predicts where this frame's move would land. One frame moves speed / 100 *
                 // smoothDeltaTime * 60 units, so speed is in hundredths of a unit per 60 fps
                 // frame.
-                var compareDistanceToPlayerAfterThisFrame = Utils.CompareFloatApprox(distanceToPlayer + finalSpeed/100f * Time.smoothDeltaTime * 60, 0.7f, 0.001f);
+                var compareDistanceToPlayerAfterThisFrame = Utils.CompareFloatApprox(distanceToPlayer + finalSpeed/100f * Time.smoothDeltaTime * 60, PlayerController.MONSTER_APPROACH_DISTANCE, 0.001f);
                 if (compareDistanceToPlayerAfterThisFrame >= 0)
                 {
                     speed.x = finalSpeed;
@@ -312,14 +312,14 @@ public class MonsterController : MonoBehaviour, IHittable, IGameEntity
                     // Picks the speed that lands exactly on the 0.7 gap this frame instead of
                     // overshooting. Example: distance 0.71 at smoothDeltaTime 1/60 gives speed
                     // -0.01 * 100 / (1/60) / 60 = -1, a move of -0.01.
-                    speed.x = -(distanceToPlayer - 0.7f) * 100f / Time.smoothDeltaTime / 60;
+                    speed.x = -(distanceToPlayer - PlayerController.MONSTER_APPROACH_DISTANCE) * 100f / Time.smoothDeltaTime / 60;
                 }
             }
             else if (compareDistanceToPlayer < 0)
             {
                 // Closer than 0.7 gives a positive speed, which pushes the monster back right to
                 // the gap in one frame.
-                speed.x = -(distanceToPlayer - 0.7f) * 100f / Time.smoothDeltaTime / 60;
+                speed.x = -(distanceToPlayer - PlayerController.MONSTER_APPROACH_DISTANCE) * 100f / Time.smoothDeltaTime / 60;
             }
             else
             {
