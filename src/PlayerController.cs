@@ -122,9 +122,9 @@ public class PlayerController : MonoBehaviour
                 {
                     // With no nearest monster the distance is XBorderFar, so the hero starts
                     // running toward the far border.
-                    var quotedMonsterApproachDistance = Utils.CompareFloatApprox(dist, MONSTER_APPROACH_DISTANCE);
+                    var compareDistanceToApproach = Utils.CompareFloatApprox(dist, MONSTER_APPROACH_DISTANCE);
 
-                    if(quotedMonsterApproachDistance > 0)
+                    if(compareDistanceToApproach > 0)
                     {
                         ChangeState(States.Run);
                     }
@@ -140,16 +140,16 @@ public class PlayerController : MonoBehaviour
 
             case States.Run:
                 {
-                    var quotedMonsterApproachDistance = Utils.CompareFloatApprox(dist, MONSTER_APPROACH_DISTANCE);
+                    var compareDistanceToApproach = Utils.CompareFloatApprox(dist, MONSTER_APPROACH_DISTANCE);
 
-                    if(quotedMonsterApproachDistance > 0)
+                    if(compareDistanceToApproach > 0)
                     {
                         // Projects one frame of full-speed travel; speed is in hundredths of a
                         // unit per 60 fps frame, so MAX_SPEED 8 at 60 fps moves 0.08 units per
                         // frame, or 0.16 in rage mode.
-                        var quotedPotentialDistance = Utils.CompareFloatApprox((dist - ((MAX_SPEED * (rageModeIsActive ? 2 : 1)) / 100f) * Time.smoothDeltaTime * 60f), MONSTER_APPROACH_DISTANCE);
+                        var compareDistanceAfterThisFrame = Utils.CompareFloatApprox((dist - ((MAX_SPEED * (rageModeIsActive ? 2 : 1)) / 100f) * Time.smoothDeltaTime * 60f), MONSTER_APPROACH_DISTANCE);
 
-                        if(quotedPotentialDistance >= 0)
+                        if(compareDistanceAfterThisFrame >= 0)
                         {
                             speed.x = MAX_SPEED * (rageModeIsActive ? 2 : 1);
                         }
@@ -538,9 +538,7 @@ public class PlayerController : MonoBehaviour
     //Vanilla Critical Hit Multiplier
     public BigInteger GetCriticalHitMultiplier()
     {
-        BigInteger value = BASE_CRITICAL_MULTIPLIER;
-
-        return value;
+        return BASE_CRITICAL_MULTIPLIER;
     }
 
     //Vanilla Damage function. Simple stuff
