@@ -128,8 +128,7 @@ public class InAppDiamondsPurchaseData : InAppBasePurchaseData
         // too.
         BigInteger diamondsForBuyer = Utils.MultiplyBigIntegerByDouble(Diamonds, 1d / Price);
             
-        var res = diamondsForCom;
-        BonusPercentage = Mathf.RoundToInt(Utils.GetBigIntegerPercentage(res, diamondsForBuyer - res) * 100f);
+        BonusPercentage = Mathf.RoundToInt(Utils.GetBigIntegerPercentage(diamondsForCom, diamondsForBuyer - diamondsForCom) * 100f);
     }
 
     public override InAppBasePurchaseData Copy()

@@ -431,7 +431,7 @@ public partial class GameplayManager
         // exchanged, clamped so it never goes below zero. Example: a counter of 10 with 50 of 100
         // treasures removes 5. With treasures above the default maximum, the clamp limits the
         // removal to the whole counter.
-        hardenOverTimeBossCounter -= (int)Mathf.Clamp(Mathf.RoundToInt((float)hardenOverTimeBossCounter * ((float)treasures / (float)MainManager.Instance.DynamicBalanceData.TreasuresDefaultMax)), 0, hardenOverTimeBossCounter);
+        hardenOverTimeBossCounter -= Mathf.Clamp(Mathf.RoundToInt((float)hardenOverTimeBossCounter * ((float)treasures / (float)MainManager.Instance.DynamicBalanceData.TreasuresDefaultMax)), 0, hardenOverTimeBossCounter);
         // Started before the treasures and first-exchange fields are reset, because the reward
         // depends on both.
         StartCoroutine(CollectChestRewardCoroutine());

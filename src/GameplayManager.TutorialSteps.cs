@@ -282,7 +282,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 							StartCoroutine(CollectCurrencyByParts(Vector3.zero, true, () => {
 								gui.TopBar.SetInAppsButtonTutorialMode(false, null);
 								HideTutorial(Constants.Gameplay.TutorialGroups.ResetCooldowns, Constants.Gameplay.TutorialTypes.Wait);
-							}, Constants.Gameplay.CurrencyTypes.Diamonds, (BigInteger)cooldownsRefillCost, "Tutorial"));
+							}, Constants.Gameplay.CurrencyTypes.Diamonds, cooldownsRefillCost, "Tutorial"));
 						} else {
 							DOVirtual.DelayedCall(0.05f, () => {
 								HideTutorial(Constants.Gameplay.TutorialGroups.ResetCooldowns, Constants.Gameplay.TutorialTypes.Wait);

@@ -342,7 +342,7 @@ public class UpgradeDragonItem : MonoBehaviour
 
 		// Define buy buttonn func
 		bool useRegularBuyPosition = false;
-		bool currencySpriteOffset = true;
+		bool showCurrencySprite = true;
 
 		if (notUnlocked)
 		{
@@ -372,7 +372,7 @@ public class UpgradeDragonItem : MonoBehaviour
 				useRegularBuyPosition = true;
 				// The upgrade label shows the damage boost gained, with no currency icon. For
 				// example, going from 1.50 to 1.75 shows 0.25.
-				currencySpriteOffset = false;
+				showCurrencySprite = false;
 				buyButtonActionText.text = MainManager.Instance.GlobalLocalization.GetEntry(LocalizationManager.Entries.Upgrade);
 				buyButtonSprite.SetSprite("btnHelper");
 				buyButtonCurrencyText.text = MainManager.Instance.GlobalLocalization.GetEntryWithParams(LocalizationManager.Entries.DragonDamageBoost,
@@ -431,14 +431,14 @@ public class UpgradeDragonItem : MonoBehaviour
 		if (useRegularBuyPosition)
 		{
 			// Show currency icons and label (the currency sprite may be hidden)
-			if (buyButtonCurrencySprite.gameObject.activeSelf != currencySpriteOffset)
-				buyButtonCurrencySprite.gameObject.SetActive(currencySpriteOffset);
+			if (buyButtonCurrencySprite.gameObject.activeSelf != showCurrencySprite)
+				buyButtonCurrencySprite.gameObject.SetActive(showCurrencySprite);
 			if (!buyButtonCurrencyText.gameObject.activeSelf)
 				buyButtonCurrencyText.gameObject.SetActive(true);
 			// When the icon is shown, the cost text is pushed right by half the icon width. The
 			// icon is then placed immediately to the left of the text, so the pair stays centred.
 			buyButtonCurrencyText.transform.localPosition = new Vector3(
-				currencySpriteOffset ? buyButtonCurrencySprite.GetBounds().extents.x : 0f,
+				showCurrencySprite ? buyButtonCurrencySprite.GetBounds().extents.x : 0f,
 				buyButtonCurrencyText.transform.localPosition.y,
 				buyButtonCurrencyText.transform.localPosition.z);
 			buyButtonCurrencySprite.transform.localPosition = new Vector3(
@@ -581,7 +581,7 @@ public class UpgradeDragonItem : MonoBehaviour
 		{
 			lockedMode = notUnlocked; // Should change either if not visible and is visible or is visible and should not
 			lockedModeAlreadySet = true;
-			float w = MainManager.Instance.GlobalCameraRect.size.x / 1f;
+			float w = MainManager.Instance.GlobalCameraRect.size.x;
 			// The height is in pixel units: 480 when locked, 320 when unlocked. GetHeight divides
 			// by 100, giving 4.8 or 3.2 world units for list spacing.
 			backgroundSprite.dimensions = new Vector2(backgroundSprite.dimensions.x, lockedMode ? 480 : 320); // 4.8 : 3.2
