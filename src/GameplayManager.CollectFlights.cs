@@ -579,7 +579,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 
 			actualManaCopy += stepIncrement;
 			int manaCopy = actualManaCopy;
-			int manaTempI = i;
+			int stepIndex = i;
 			
 			// The stamp grows by i ticks each step: 0, 1, 3, 6 and so on.
 			manaUpdateDate = manaUpdateDate.AddTicks(i);
@@ -595,7 +595,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
 			{
 				MainManager.Instance.Pool.FinishUsingSprite(dynamicSprite);
 				
-				if(manaTempI < steps - 1)
+				if(stepIndex < steps - 1)
 				{
 					OnManaChanged(manaUpdateDate, manaCopy);
 				}

@@ -331,20 +331,20 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager {
 				perkCount = perkDataArray.Length;
 			}
 
-			Int32 j1 = UnityEngine.Random.Range(0, perkDataArray.Length);
+			Int32 perkIndex = UnityEngine.Random.Range(0, perkDataArray.Length);
 
 			// Walk the perk list in a ring from a random start. Each perk not yet picked is
 			// accepted when a roll from 1 to 10 is at or under its weight, so a weight of 3 gives
 			// a 30% chance on each pass. The loop ends only once perkCount distinct perks are
 			// picked.
 			while (perkList.Count < perkCount) {
-				if (!perkList.Contains(perkDataArray[j1].Obj) && UnityEngine.Random.Range (1, 11) <= perkDataArray[j1].Obj.GetNumber("weight")) {
-					perkList.Add(perkDataArray[j1].Obj);
+				if (!perkList.Contains(perkDataArray[perkIndex].Obj) && UnityEngine.Random.Range (1, 11) <= perkDataArray[perkIndex].Obj.GetNumber("weight")) {
+					perkList.Add(perkDataArray[perkIndex].Obj);
 				}
 
-				++j1;
-				if (j1 >= perkDataArray.Length) {
-					j1 = 0;
+				++perkIndex;
+				if (perkIndex >= perkDataArray.Length) {
+					perkIndex = 0;
 				}
 			}
 

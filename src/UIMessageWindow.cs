@@ -82,7 +82,7 @@ public class UIMessageWindow : UIWindowBase
 		// Without sprites a fixed 1.92 is reserved as icon height; otherwise this becomes the
 		// tallest shown icon's height. Sprites must not outnumber iconSpritesPool, or the
 		// positioning loop below indexes past the pool.
-		var iconsCenterY = (sprites == null) ? 1.92f : 0f;
+		var iconsHeight = (sprites == null) ? 1.92f : 0f;
 		for(var a=0; a<iconSpritesPool.Length; a++)
 		{
 			if(sprites != null && a < sprites.Count)
@@ -90,9 +90,9 @@ public class UIMessageWindow : UIWindowBase
 				iconSpritesPool[a].gameObject.SetActive(true);
 				iconSpritesPool[a].SetSprite(sprites[a].ObjectA, sprites[a].ObjectB);
 
-				if(iconsCenterY < iconSpritesPool[a].GetBounds().size.y)
+				if(iconsHeight < iconSpritesPool[a].GetBounds().size.y)
 				{
-					iconsCenterY = iconSpritesPool[a].GetBounds().size.y;
+					iconsHeight = iconSpritesPool[a].GetBounds().size.y;
 				}
 			}
 			else
@@ -132,11 +132,11 @@ public class UIMessageWindow : UIWindowBase
 
 		// Free vertical space left between the title's bottom and the no button's top once icons
 		// and message are subtracted.
-		var iconsAndMessageHeight = titleOffsetY - titleHeight - noButtonOffsetY - noButtonExtentsY - iconsCenterY - messageText.GetEstimatedMeshBoundsForString(messageText.text).size.y;
+		var freeHeight = titleOffsetY - titleHeight - noButtonOffsetY - noButtonExtentsY - iconsHeight - messageText.GetEstimatedMeshBoundsForString(messageText.text).size.y;
 
 		// The free space is split into thirds, e.g. title y 4, title height 1, button y -4,
 		// extents 0.5, icons 2, message 1.5 give space 3 and icon y 4-1-1-1 = 1.
-		IconVerticalOffset = titleOffsetY - titleHeight - iconsAndMessageHeight / 3f - iconsCenterY / 2f;
+		IconVerticalOffset = titleOffsetY - titleHeight - freeHeight / 3f - iconsHeight / 2f;
 
 		if(sprites != null)
 		{
@@ -160,7 +160,7 @@ public class UIMessageWindow : UIWindowBase
 		}
 
 		// Another third below the icons' lower edge; the example above puts the message at -1.05.
-		messageText.transform.localPosition = new Vector3(0f, IconVerticalOffset - iconsCenterY / 2f - iconsAndMessageHeight / 3f - 0.05f,  messageText.transform.localPosition.z);
+		messageText.transform.localPosition = new Vector3(0f, IconVerticalOffset - iconsHeight / 2f - freeHeight / 3f - 0.05f,  messageText.transform.localPosition.z);
 	}
 
 	public Transform GetContainer()
