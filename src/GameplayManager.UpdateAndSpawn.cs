@@ -349,7 +349,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                 // Target is just in front of the boss with a 0.7 unit gap, bounded by the default
                 // X and by the right camera edge minus half the hero's width.
                 player.LerpLocalPositionTo((boss.transform.localPosition.x - player.GetCollisionBounds().extents.x -
-                                            boss.GetCollider().size.x * 0.5f) - 0.7f, playerDefaultX,
+                                            boss.GetCollider().size.x * 0.5f) - PlayerController.MONSTER_APPROACH_DISTANCE, playerDefaultX,
                     MainManager.Instance.GlobalCameraRect.xMax - player.GetVisualBounds().extents.x,
                     boss.IsStillAlive, playerDefaultX);
             }
@@ -359,7 +359,7 @@ public partial class GameplayManager : MonoBehaviour, IGameplayManager
                       player.GetCollisionBounds().extents.x) > playerDefaultX)
             {
                 player.LerpLocalPositionTo((megaBoss.transform.localPosition.x - player.GetCollisionBounds().extents.x -
-                                            megaBoss.GetCollider().size.x * 0.5f) - 0.7f, playerDefaultX,
+                                            megaBoss.GetCollider().size.x * 0.5f) - PlayerController.MONSTER_APPROACH_DISTANCE, playerDefaultX,
                     MainManager.Instance.GlobalCameraRect.xMax - player.GetVisualBounds().extents.x,
                     megaBoss.IsStillAlive, playerDefaultX);
             }
