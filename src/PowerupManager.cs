@@ -10,7 +10,7 @@ public class PowerupManager
 
 	public class PowerupData : IDuplicatable<PowerupData>
 	{
-		#region publi—Å properties
+		#region Public properties
 
 		public PowerupTypes Type { get; set; }
 		public bool Unlocked { get; set; }

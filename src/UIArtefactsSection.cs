@@ -9,7 +9,7 @@ using ScottGarland;
 /// </summary>
 public class UIArtefactsSection : MonoBehaviour {
 
-	#region Serialuzefiweld variables
+	#region Serialized variables
 
 	[SerializeField]
 	private tk2dUIItem closeButton;
